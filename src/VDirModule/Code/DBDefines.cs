@@ -1,6 +1,3 @@
-using CALBEREL.AtlasExp;
-using CALBEREL.AtlasExp.DB;
-using CALBEREL.OrgMgmtSrv;
 
 namespace CALBEREL.Atlas.VDir {
 	/// <summary>

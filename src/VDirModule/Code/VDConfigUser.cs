@@ -1,17 +1,7 @@
 using System;
-using CALBEREL.AtlasClt;
-using CALBEREL.AtlasExp;
-using CALBEREL.AtlasExp.DB;
-using CALBEREL.LogExp;
-using CALBEREL.ObjectStoreSrv;
 using System.Collections;
-using Microsoft.Practices.Unity;
-using CALBEREL.Namespaces.Export.Datatypes;
-using CALBEREL.Namespaces.Export.Server.Data;
-using CALBEREL.Namespaces;
+using Unity;
 using System.Collections.Generic;
-using CALBEREL.OrgMgmtClt;
-using CALBEREL.OrgMgmtExp;
 
 namespace CALBEREL.Atlas.VDir.Security {
 	/// <summary>

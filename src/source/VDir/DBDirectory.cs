@@ -3,7 +3,7 @@ using System.Text;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 
-using Microsoft.Practices.Unity;
+using Unity;
 
 using CALBEREL.Atlas.Directory;
 

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Timers;
 
 using CALBEREL.Atlas;
-using CALBEREL.Atlas.Atlantis;
 using CALBEREL.Atlas.Config;
 using CALBEREL.Atlas.Loader;
 using CALBEREL.Atlas.Log;

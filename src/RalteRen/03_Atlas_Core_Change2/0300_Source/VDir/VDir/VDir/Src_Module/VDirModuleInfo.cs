@@ -1,5 +1,5 @@
 using System.Reflection;
-using Microsoft.Practices.Unity;
+using Unity;
 using Log = CALBEREL.Atlas.Log.ATLog;
 
 using CALBEREL.Atlas.Loader;
