@@ -34,6 +34,7 @@ namespace VDir.Tests
             IVDConfig config = Host.FirstStart();
             var logging = (IVDLoggingServices)ATLoaderServices.GetObject("VDir", "VDLoggingServices");
             Assert.Same(logging, Host.Resolve<IVDLoggingServices>());
+            Assert.False(logging.IsLoggingEnabled());
 
             logging.EnableLogging(true);
             Assert.True(logging.IsLoggingEnabled());

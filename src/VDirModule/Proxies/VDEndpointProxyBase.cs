@@ -5,7 +5,7 @@ namespace CALBEREL.Atlas.VDir.Endpoint
     /// <summary>
     /// Proxy of an endpoint configuration of the engine; may also hold the endpoint it configures.
     /// </summary>
-    public abstract class VDEndpointConfigProxyBase : IVDEndpointAdminConfig, IVDMappingAdminConfig
+    public abstract class VDEndpointConfigProxyBase : VDMappingConfigProxyBase, IVDEndpointAdminConfig
     {
         #region MEMBERS
 
@@ -46,7 +46,7 @@ namespace CALBEREL.Atlas.VDir.Endpoint
             get { return (IVDEndpointAdminConfig)m_endpointConfig; }
         }
 
-        private IVDMappingAdminConfig MappingAdmin
+        protected override IVDMappingAdminConfig MappingAdmin
         {
             get { return (IVDMappingAdminConfig)m_endpointConfig; }
         }
@@ -66,26 +66,6 @@ namespace CALBEREL.Atlas.VDir.Endpoint
         public bool Autostart { get { return Admin.Autostart; } set { Admin.Autostart = value; } }
         public int SizeLimit { get { return Admin.SizeLimit; } set { Admin.SizeLimit = value; } }
         public int GetConfigHashCode() { return Admin.GetConfigHashCode(); }
-
-        #endregion
-
-        #region IVDMappingAdminConfig
-
-        public string[] GetMappingKeys() { return MappingAdmin.GetMappingKeys(); }
-        public VDMapping GetCurrentMapping(string a_mappingKey) { return MappingAdmin.GetCurrentMapping(a_mappingKey); }
-        public void SetCurrentMapping(string a_mappingKey, VDMapping a_mapping) { MappingAdmin.SetCurrentMapping(a_mappingKey, a_mapping); }
-        public void VerifyMapping(string a_mappingKey, VDMapping a_mapping) { MappingAdmin.VerifyMapping(a_mappingKey, a_mapping); }
-        public VDMapping GetDefaultMapping(string a_mappingKey) { return MappingAdmin.GetDefaultMapping(a_mappingKey); }
-        public IVDColumn[] GetSourceColumns(string a_mappingKey, string a_sid) { return MappingAdmin.GetSourceColumns(a_mappingKey, a_sid); }
-        public bool CanCreateNewSourceColumns(string a_mappingKey) { return MappingAdmin.CanCreateNewSourceColumns(a_mappingKey); }
-        public IVDColumn CreateNewSourceColumn(string a_mappingKey, string a_displayName, string a_id) { return MappingAdmin.CreateNewSourceColumn(a_mappingKey, a_displayName, a_id); }
-        public IVDColumn[] GetDestinationColumns(string a_mappingKey, string a_sid) { return MappingAdmin.GetDestinationColumns(a_mappingKey, a_sid); }
-        public bool CanCreateNewDestinationColumns(string a_mappingKey) { return MappingAdmin.CanCreateNewDestinationColumns(a_mappingKey); }
-        public IVDColumn CreateNewDestinationColumn(string a_mappingKey, string a_displayName, string a_id) { return MappingAdmin.CreateNewDestinationColumn(a_mappingKey, a_displayName, a_id); }
-        public bool AllowMultiSourceBindings(string a_mappingKey) { return MappingAdmin.AllowMultiSourceBindings(a_mappingKey); }
-        public bool InitializeSourceDataConnection(string a_mappingKey) { return MappingAdmin.InitializeSourceDataConnection(a_mappingKey); }
-        public VDRecord GetNextSourceData(string a_mappingKey, string a_sid) { return MappingAdmin.GetNextSourceData(a_mappingKey, a_sid); }
-        public VDTransferer GetSourceDataTransferer(string a_mappingKey) { return MappingAdmin.GetSourceDataTransferer(a_mappingKey); }
 
         #endregion
     }
