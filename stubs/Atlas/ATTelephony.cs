@@ -102,7 +102,7 @@ namespace CALBEREL.Atlas.Telephony.Config
                 {
                     foreach (ATTDialParamObjectSerial dialParam in m_store.Values)
                     {
-                        if (a_param == ATTDialParamQueryParam.None || dialParam.Guid.ToString() == new ATGuid(a_value).ToString())
+                        if (a_param == ATTDialParamQueryParam.None || dialParam.Guid == new ATGuid(a_value))
                         {
                             result.Add(dialParam.Copy());
                         }

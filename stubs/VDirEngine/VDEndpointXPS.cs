@@ -33,19 +33,23 @@ namespace CALBEREL.Atlas.VDir.Engine
 
         public int SyncQuery(string a_endpointName, ATQuery a_query, out List<VDRecord> a_results)
         {
+            return Query(FindEndpoint(a_endpointName), a_query, out a_results);
+        }
+
+        private static int Query(VDEngineEndpoint a_endpoint, ATQuery a_query, out List<VDRecord> a_results)
+        {
             a_results = new List<VDRecord>();
-            VDEngineEndpoint endpoint = FindEndpoint(a_endpointName);
-            if (endpoint == null)
+            if (a_endpoint == null)
             {
                 return ErrorUnknownEndpoint;
             }
-            if (endpoint.State != VDEndpointState.Running)
+            if (a_endpoint.State != VDEndpointState.Running)
             {
                 return ErrorEndpointInactive;
             }
             string text = a_query == null ? null : a_query.SearchText;
-            var endpointTransferer = new VDTransferer(endpoint.Serial.Mapping[VDEngineData.MappingKey]);
-            foreach (VDEngineAdapter adapter in RunningAdapters(endpoint))
+            var endpointTransferer = new VDTransferer(a_endpoint.Serial.Mapping[VDEngineData.MappingKey]);
+            foreach (VDEngineAdapter adapter in RunningAdapters(a_endpoint))
             {
                 var adapterTransferer = new VDTransferer(adapter.Serial.Mapping[VDEngineData.MappingKey]);
                 adapter.Statistic.SearchCount++;
@@ -54,7 +58,7 @@ namespace CALBEREL.Atlas.VDir.Engine
                     VDRecord vdirRecord = adapterTransferer.Transfer(record);
                     if (string.IsNullOrEmpty(text) || vdirRecord.Values.Values.Any(v => v != null && v.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0))
                     {
-                        if (endpoint.Serial.SizeLimit > 0 && a_results.Count >= endpoint.Serial.SizeLimit)
+                        if (a_endpoint.Serial.SizeLimit > 0 && a_results.Count >= a_endpoint.Serial.SizeLimit)
                         {
                             break;
                         }
@@ -63,16 +67,16 @@ namespace CALBEREL.Atlas.VDir.Engine
                     }
                 }
             }
-            endpoint.Statistic.SearchCount++;
-            endpoint.Statistic.RecordCount += a_results.Count;
+            a_endpoint.Statistic.SearchCount++;
+            a_endpoint.Statistic.RecordCount += a_results.Count;
             return a_results.Count;
         }
 
         public int SyncQuery(string a_endpointName, ATQuery a_query, out DataTable a_table)
         {
-            int result = SyncQuery(a_endpointName, a_query, out List<VDRecord> records);
-            a_table = new DataTable(a_endpointName);
             VDEngineEndpoint endpoint = FindEndpoint(a_endpointName);
+            int result = Query(endpoint, a_query, out List<VDRecord> records);
+            a_table = new DataTable(a_endpointName);
             if (endpoint != null)
             {
                 foreach (VDMappingEntry entry in endpoint.Serial.Mapping[VDEngineData.MappingKey].Entries)

@@ -110,7 +110,6 @@ namespace CALBEREL.Atlas.VDir.Engine
 
         public void BeginShutdown()
         {
-            State = VDEngineState.VDES_ShuttingDown;
             lock (m_lock)
             {
                 m_vdirs = new Dictionary<ATGuid, VDir>();
@@ -141,11 +140,7 @@ namespace CALBEREL.Atlas.VDir.Engine
         {
             lock (m_lock)
             {
-                if (!m_vdirs.TryGetValue(a_vdGuid, out VDir vdir))
-                {
-                    throw new VDObjectNotFoundException("Virtual Directory", a_vdGuid);
-                }
-                return vdir;
+                return GetOrThrow(m_vdirs, a_vdGuid, "Virtual Directory");
             }
         }
 
@@ -166,8 +161,7 @@ namespace CALBEREL.Atlas.VDir.Engine
         {
             lock (m_lock)
             {
-                GetVDir(a_vdGuid);
-                m_vdirs.Remove(a_vdGuid);
+                RemoveOrThrow(m_vdirs, a_vdGuid, "Virtual Directory");
             }
         }
 
@@ -315,11 +309,24 @@ namespace CALBEREL.Atlas.VDir.Engine
 
         private VDEngineAdapter GetAdapterOrThrow(ATGuid a_vdGuid, ATGuid a_adapterGuid)
         {
-            if (!GetVDir(a_vdGuid).Adapters.TryGetValue(a_adapterGuid, out VDEngineAdapter adapter))
+            return GetOrThrow(GetVDir(a_vdGuid).Adapters, a_adapterGuid, "Adapter");
+        }
+
+        private static T GetOrThrow<T>(Dictionary<ATGuid, T> a_objects, ATGuid a_guid, string a_kind)
+        {
+            if (!a_objects.TryGetValue(a_guid, out T obj))
             {
-                throw new VDObjectNotFoundException("Adapter", a_adapterGuid);
+                throw new VDObjectNotFoundException(a_kind, a_guid);
             }
-            return adapter;
+            return obj;
+        }
+
+        private static void RemoveOrThrow<T>(Dictionary<ATGuid, T> a_objects, ATGuid a_guid, string a_kind)
+        {
+            if (!a_objects.Remove(a_guid))
+            {
+                throw new VDObjectNotFoundException(a_kind, a_guid);
+            }
         }
 
         public IVDAdapter GetAdapter(ATGuid a_vdGuid, ATGuid a_adapterGuid)
@@ -330,8 +337,7 @@ namespace CALBEREL.Atlas.VDir.Engine
 
         public void RemoveAdapter(ATGuid a_vdGuid, ATGuid a_adapterGuid)
         {
-            GetAdapterOrThrow(a_vdGuid, a_adapterGuid);
-            GetVDir(a_vdGuid).Adapters.Remove(a_adapterGuid);
+            RemoveOrThrow(GetVDir(a_vdGuid).Adapters, a_adapterGuid, "Adapter");
         }
 
         /// <summary>
@@ -446,11 +452,7 @@ namespace CALBEREL.Atlas.VDir.Engine
 
         private VDEngineEndpoint GetEndpointOrThrow(ATGuid a_vdGuid, ATGuid a_endpointGuid)
         {
-            if (!GetVDir(a_vdGuid).Endpoints.TryGetValue(a_endpointGuid, out VDEngineEndpoint endpoint))
-            {
-                throw new VDObjectNotFoundException("Endpoint", a_endpointGuid);
-            }
-            return endpoint;
+            return GetOrThrow(GetVDir(a_vdGuid).Endpoints, a_endpointGuid, "Endpoint");
         }
 
         public IVDEndpoint GetEndpoint(ATGuid a_vdGuid, ATGuid a_endpointGuid)
@@ -461,8 +463,7 @@ namespace CALBEREL.Atlas.VDir.Engine
 
         public void RemoveEndpoint(ATGuid a_vdGuid, ATGuid a_endpointGuid)
         {
-            GetEndpointOrThrow(a_vdGuid, a_endpointGuid);
-            GetVDir(a_vdGuid).Endpoints.Remove(a_endpointGuid);
+            RemoveOrThrow(GetVDir(a_vdGuid).Endpoints, a_endpointGuid, "Endpoint");
         }
 
         public void ActivateEndpoint(ATGuid a_vdGuid, ATGuid a_endpointGuid)

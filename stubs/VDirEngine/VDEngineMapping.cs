@@ -85,13 +85,45 @@ namespace CALBEREL.Atlas.VDir.Engine
     }
 
     /// <summary>
-    /// Mapping admin of a configuration: one mapping, "Contact", from the source's columns to the destination's.
+    /// Configuration of an adapter or endpoint: its serial, edited until the engine adds or modifies the object
+    /// with it, and the mapping admin: one mapping, "Contact", from the source's columns to the destination's.
     /// Custom destination columns are kept in the configuration's strings as "Column=id=display name".
     /// </summary>
-    public abstract class VDEngineMappingConfig : IVDMappingAdminConfig
+    public abstract class VDEngineMappingConfig<TSerial> : IVDMappingAdminConfig
     {
         private const string ColumnPrefix = "Column=";
         private IEnumerator<VDRecord> m_sourceData;
+        protected readonly VDEngine m_engine;
+        protected readonly TSerial m_serial;
+
+        protected VDEngineMappingConfig(VDEngine a_engine, ATGuid a_vdGuid, TSerial a_serial)
+        {
+            m_engine = a_engine;
+            VDirGuid = a_vdGuid;
+            m_serial = a_serial;
+        }
+
+        public ATGuid VDirGuid { get; private set; }
+
+        /// <summary>A copy of the serial, so that later edits do not reach the object it configures.</summary>
+        public TSerial GetConfiguration()
+        {
+            return VDEngineData.Clone(m_serial);
+        }
+
+        public string GetProxyType()
+        {
+            return VDEngine.ProxyType;
+        }
+
+        public int GetConfigHashCode()
+        {
+            return VDEngineData.ToXml(m_serial).GetHashCode();
+        }
+
+        public void Dispose()
+        {
+        }
 
         protected abstract Dictionary<string, VDMapping> Mappings { get; }
 

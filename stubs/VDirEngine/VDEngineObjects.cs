@@ -10,19 +10,15 @@ using CALBEREL.Atlas.VDir.Security;
 namespace CALBEREL.Atlas.VDir.Engine
 {
     /// <summary>
-    /// Configuration of an adapter: its serial, edited until the engine adds or modifies the adapter with it.
+    /// Configuration of an adapter.
     /// </summary>
-    public class VDEngineAdapterConfig : VDEngineMappingConfig, IVDAdapterConfig, IVDAdapterAdminConfig
+    public class VDEngineAdapterConfig : VDEngineMappingConfig<VDAdapterSerial>, IVDAdapterConfig, IVDAdapterAdminConfig
     {
         private const string DbApplicationPrefix = "DbApplication=";
-        private readonly VDEngine m_engine;
-        private readonly VDAdapterSerial m_serial;
 
         public VDEngineAdapterConfig(VDEngine a_engine, ATGuid a_vdGuid, VDAdapterSerial a_serial, VDAdapterConfigState a_state)
+            : base(a_engine, a_vdGuid, a_serial)
         {
-            m_engine = a_engine;
-            VDirGuid = a_vdGuid;
-            m_serial = a_serial;
             m_serial.ConfigStringCollection = m_serial.ConfigStringCollection ?? new StringCollection();
             State = a_state;
         }
@@ -50,16 +46,6 @@ namespace CALBEREL.Atlas.VDir.Engine
 
         #region IVDAdapterConfig
 
-        public VDAdapterSerial GetConfiguration()
-        {
-            return VDEngineData.Clone(m_serial);
-        }
-
-        public string GetProxyType()
-        {
-            return VDEngine.ProxyType;
-        }
-
         public void ModifyAdapter()
         {
             m_engine.ModifyAdapter(VDirGuid, GetConfiguration());
@@ -70,7 +56,6 @@ namespace CALBEREL.Atlas.VDir.Engine
         #region IVDAdapterAdminConfig
 
         public ATGuid Guid { get { return m_serial.Guid; } }
-        public ATGuid VDirGuid { get; private set; }
         public VDAdapterConfigState State { get; private set; }
         public string AdapterType { get { return m_serial.AdapterType; } }
         public string Name { get { return m_serial.Name; } set { m_serial.Name = value; } }
@@ -100,15 +85,6 @@ namespace CALBEREL.Atlas.VDir.Engine
                     m_serial.ConfigStringCollection.Add(DbApplicationPrefix + value);
                 }
             }
-        }
-
-        public int GetConfigHashCode()
-        {
-            return VDEngineData.ToXml(m_serial).GetHashCode();
-        }
-
-        public void Dispose()
-        {
         }
 
         #endregion
@@ -169,18 +145,13 @@ namespace CALBEREL.Atlas.VDir.Engine
     }
 
     /// <summary>
-    /// Configuration of an endpoint: its serial, edited until the engine adds or modifies the endpoint with it.
+    /// Configuration of an endpoint.
     /// </summary>
-    public class VDEngineEndpointConfig : VDEngineMappingConfig, IVDEndpointConfig, IVDEndpointAdminConfig
+    public class VDEngineEndpointConfig : VDEngineMappingConfig<VDEndpointSerial>, IVDEndpointConfig, IVDEndpointAdminConfig
     {
-        private readonly VDEngine m_engine;
-        private readonly VDEndpointSerial m_serial;
-
         public VDEngineEndpointConfig(VDEngine a_engine, ATGuid a_vdGuid, VDEndpointSerial a_serial, VDEndpointConfigState a_state)
+            : base(a_engine, a_vdGuid, a_serial)
         {
-            m_engine = a_engine;
-            VDirGuid = a_vdGuid;
-            m_serial = a_serial;
             m_serial.ConfigStringCollection = m_serial.ConfigStringCollection ?? new StringCollection();
             State = a_state;
         }
@@ -197,16 +168,6 @@ namespace CALBEREL.Atlas.VDir.Engine
 
         #region IVDEndpointConfig
 
-        public VDEndpointSerial GetConfiguration()
-        {
-            return VDEngineData.Clone(m_serial);
-        }
-
-        public string GetProxyType()
-        {
-            return VDEngine.ProxyType;
-        }
-
         public void ModifyEndpoint()
         {
             m_engine.ModifyEndpoint(VDirGuid, GetConfiguration());
@@ -217,7 +178,6 @@ namespace CALBEREL.Atlas.VDir.Engine
         #region IVDEndpointAdminConfig
 
         public ATGuid Guid { get { return m_serial.Guid; } }
-        public ATGuid VDirGuid { get; private set; }
         public VDEndpointConfigState State { get; private set; }
         public string EndpointType { get { return m_serial.EndpointType; } }
         public string Name { get { return m_serial.Name; } set { m_serial.Name = value; } }
@@ -226,15 +186,6 @@ namespace CALBEREL.Atlas.VDir.Engine
         public VDPhoneNumberFormat PhoneNumberFormat { get { return m_serial.PhoneNumberFormat; } set { m_serial.PhoneNumberFormat = value; } }
         public bool Autostart { get { return m_serial.Autostart; } set { m_serial.Autostart = value; } }
         public int SizeLimit { get { return m_serial.SizeLimit; } set { m_serial.SizeLimit = value; } }
-
-        public int GetConfigHashCode()
-        {
-            return VDEngineData.ToXml(m_serial).GetHashCode();
-        }
-
-        public void Dispose()
-        {
-        }
 
         #endregion
 

@@ -197,8 +197,7 @@ namespace CALBEREL.Atlas.VDir
     {
         VDES_Stopped,
         VDES_Configuring,
-        VDES_Activated,
-        VDES_ShuttingDown
+        VDES_Activated
     }
 
     /// <summary>

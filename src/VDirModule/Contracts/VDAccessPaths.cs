@@ -83,7 +83,7 @@ namespace CALBEREL.Atlas.VDir.Security
         public AccessPathSearch Search { get; set; } = new AccessPathSearch();
 
         /// <summary>
-        /// Finds the principals of a source: by name prefix (null or "" lists all, case is ignored), or, for
+        /// Finds the principals of a source: by name prefix (the endpoints' rule), or, for
         /// a_id, that principal itself (range Object) or its members (range OneLevel).
         /// </summary>
         internal static void Find(ArrayList a_result, IEnumerable<ATPrincipal> a_source, string a_id, AccessPathSearch a_search, Func<ATPrincipal, IVDAccessPath> a_wrap)
@@ -101,7 +101,7 @@ namespace CALBEREL.Atlas.VDir.Security
                 {
                     continue;
                 }
-                if (!string.IsNullOrEmpty(prefix) && (principal.Name == null || !principal.Name.StartsWith(prefix, StringComparison.OrdinalIgnoreCase)))
+                if (!VDEndpointPathObjects.isNameValid(principal.Name, prefix))
                 {
                     continue;
                 }

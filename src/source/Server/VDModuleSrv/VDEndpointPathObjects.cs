@@ -82,7 +82,7 @@ namespace CALBEREL.Atlas.VDir.Security
         /// <summary>
         /// IsNameValid checks the name of the endpoint against a prefix with the following rules. Null returns always true; "" (empty string) returns always true. Any letter is supported.
         /// </summary>
-        private static bool isNameValid(string a_name, string a_namePrefix)
+        internal static bool isNameValid(string a_name, string a_namePrefix)
         {
             if (a_namePrefix == null) { return true; }//search all
             if (a_namePrefix.Length < 1) { return true; }//search all.
