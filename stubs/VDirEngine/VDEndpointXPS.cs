@@ -26,9 +26,9 @@ namespace CALBEREL.Atlas.VDir.Engine
             return VDEngine.Instance.VDirs.SelectMany(v => v.Endpoints.Values).FirstOrDefault(e => string.Equals(e.Name, a_endpointName, StringComparison.OrdinalIgnoreCase));
         }
 
-        private static IEnumerable<VDEngineAdapter> RunningAdapters(VDEngineEndpoint a_endpoint)
+        internal static IEnumerable<VDEngineAdapter> RunningAdapters(ATGuid a_vdGuid)
         {
-            return VDEngine.Instance.VDirs.Where(v => v.Serial.Guid == a_endpoint.VDirGuid).SelectMany(v => v.Adapters.Values).Where(a => a.State == VDAdapterState.Running);
+            return VDEngine.Instance.VDirs.Where(v => v.Serial.Guid == a_vdGuid).SelectMany(v => v.Adapters.Values).Where(a => a.State == VDAdapterState.Running);
         }
 
         public int SyncQuery(string a_endpointName, ATQuery a_query, out List<VDRecord> a_results)
@@ -49,13 +49,11 @@ namespace CALBEREL.Atlas.VDir.Engine
             }
             string text = a_query == null ? null : a_query.SearchText;
             var endpointTransferer = new VDTransferer(a_endpoint.Serial.Mapping[VDEngineData.MappingKey]);
-            foreach (VDEngineAdapter adapter in RunningAdapters(a_endpoint))
+            foreach (VDEngineAdapter adapter in RunningAdapters(a_endpoint.VDirGuid))
             {
-                var adapterTransferer = new VDTransferer(adapter.Serial.Mapping[VDEngineData.MappingKey]);
                 adapter.Statistic.SearchCount++;
-                foreach (VDRecord record in VDEngine.GetRecords(adapter.Serial))
+                foreach (VDRecord vdirRecord in adapter.GetVDirRecords())
                 {
-                    VDRecord vdirRecord = adapterTransferer.Transfer(record);
                     if (string.IsNullOrEmpty(text) || vdirRecord.Values.Values.Any(v => v != null && v.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0))
                     {
                         if (a_endpoint.Serial.SizeLimit > 0 && a_results.Count >= a_endpoint.Serial.SizeLimit)
@@ -99,7 +97,7 @@ namespace CALBEREL.Atlas.VDir.Engine
         public ArrayList GetAvailableAdapterNames(string a_endpointName, ATQuery a_query)
         {
             VDEngineEndpoint endpoint = FindEndpoint(a_endpointName);
-            return new ArrayList(endpoint == null ? new List<string>() : RunningAdapters(endpoint).Select(a => a.Name).ToList());
+            return new ArrayList(endpoint == null ? new List<string>() : RunningAdapters(endpoint.VDirGuid).Select(a => a.Name).ToList());
         }
 
         public SortedList<string, Tuple<string, string>> GetAvailableAdapterInfos(string a_endpointName, ATQuery a_query)
@@ -108,7 +106,7 @@ namespace CALBEREL.Atlas.VDir.Engine
             VDEngineEndpoint endpoint = FindEndpoint(a_endpointName);
             if (endpoint != null)
             {
-                foreach (VDEngineAdapter adapter in RunningAdapters(endpoint))
+                foreach (VDEngineAdapter adapter in RunningAdapters(endpoint.VDirGuid))
                 {
                     result.Add(adapter.Name, Tuple.Create(adapter.DisplayName, adapter.GetAdapterType()));
                 }

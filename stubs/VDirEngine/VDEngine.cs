@@ -340,17 +340,30 @@ namespace CALBEREL.Atlas.VDir.Engine
             RemoveOrThrow(GetVDir(a_vdGuid).Adapters, a_adapterGuid, "Adapter");
         }
 
+        /// <summary>The adapter types that only a licensed engine starts.</summary>
+        private static readonly string[] s_licensedAdapterTypes = { "MSCRM", "NAVISION", "MAPICF", "AD", "LDAP", "GOOGLE_PRIVATE", "NOTES_PUBLIC", "NOTES_PRIVATE" };
+
         /// <summary>
-        /// Starts an adapter if fewer than MaxAdapterCount adapters run; otherwise it stays stopped with a licence warning.
+        /// Starts an adapter if the licensed mode covers its type and fewer than MaxAdapterCount adapters run;
+        /// otherwise it stays stopped with a licence warning.
         /// </summary>
         private void StartAdapter(VDEngineAdapter a_adapter)
         {
             int running = VDirs.SelectMany(v => v.Adapters.Values).Count(a => a.State == VDAdapterState.Running && a != a_adapter);
-            if (running >= m_maxAdapterCount)
+            string refusal = null;
+            if (LicensedMode <= VDLicensedMode.Personal && s_licensedAdapterTypes.Contains(a_adapter.GetAdapterType()))
+            {
+                refusal = string.Format("The licensed mode {0} does not cover the adapter type {1}.", LicensedMode, a_adapter.GetAdapterType());
+            }
+            else if (running >= m_maxAdapterCount)
+            {
+                refusal = string.Format("The licence allows {0} active adapters.", m_maxAdapterCount);
+            }
+            if (refusal != null)
             {
                 a_adapter.State = VDAdapterState.Stopped;
                 a_adapter.ConfigErrorFlags = VDAdapterConfigErrorFlags.LicenseExceeded;
-                a_adapter.LastError = string.Format("The licence allows {0} active adapters.", m_maxAdapterCount);
+                a_adapter.LastError = refusal;
             }
             else
             {

@@ -138,6 +138,13 @@ namespace CALBEREL.Atlas.VDir.Engine
         public VDSearchStatistic GetSearchStatistic() { return Statistic; }
         public VDIndexInfo GetIndexInfo() { return IndexInfo; }
 
+        /// <summary>The records of this adapter with its mapping applied: the records of its VDir.</summary>
+        public IEnumerable<VDRecord> GetVDirRecords()
+        {
+            var transferer = new VDTransferer(Serial.Mapping[VDEngineData.MappingKey]);
+            return VDEngine.GetRecords(Serial).Select(transferer.Transfer);
+        }
+
         public IVDAdapterAdminConfig GetAdapterConfig()
         {
             return new VDEngineAdapterConfig(m_engine, VDirGuid, VDEngineData.Clone(Serial), VDAdapterConfigState.Existing);
@@ -195,7 +202,7 @@ namespace CALBEREL.Atlas.VDir.Engine
         protected override StringCollection ConfigStrings { get { return m_serial.ConfigStringCollection; } }
         protected override IEnumerable<string> SourceColumnIds { get { return VDEngineData.ContactFields.Concat(VDEngineData.AdapterFields); } }
         protected override IEnumerable<string> DestinationColumnIds { get { return VDEngineData.ContactFields; } }
-        protected override IEnumerable<VDRecord> SourceData { get { return new VDRecord[0]; } }
+        protected override IEnumerable<VDRecord> SourceData { get { return VDEndpointXPS.RunningAdapters(VDirGuid).SelectMany(a => a.GetVDirRecords()); } }
 
         public override VDMapping GetDefaultMapping(string a_mappingKey)
         {

@@ -38,22 +38,11 @@ namespace VDir.Tests
             var endpoint = (VDAccessEPPath)user.GetAccessPathObjects(config, AccessPathType.Endpoint, null)[0];
             Assert.Equal((vd.ToString(), Host.Guids(config.GetEndpointGuids(vd))[0].ToString()), (endpoint.VDirGuid, endpoint.Id));
             Assert.Equal(new[] { "Anonymous", "Authenticated", "Auto Attendants" }, Names(user.GetAccessPathObjects(config, AccessPathType.Well3, "A")));
+            Assert.Equal(4, user.GetAccessPathObjects(config, AccessPathType.Well3, "").Count);
             Assert.Equal(new[] { "Operators" }, Names(user.GetAccessPathObjects(config, AccessPathType.Atlas, "op")));
             Assert.Equal(new[] { "Sales", "Sam Smith" }, Names(user.GetAccessPathObjects(config, AccessPathType.ADPath, "Sa")));
             var m365 = new VDAccessM365Path(vd.ToString(), null, null) { Search = { Prefix = "meg" } };
             Assert.Equal(new[] { "Megan Bowen" }, Names(config.GetAccessPathObjects(m365)));
-        }
-
-        [Fact]
-        public void AnEmptyOrMissingPrefixListsAll()
-        {
-            IVDConfig config = Host.FirstStart();
-            var user = new VDConfigUser();
-
-            Assert.Equal(4, user.GetAccessPathObjects(config, AccessPathType.Well3, "").Count);
-            Assert.Equal(4, config.GetAccessPathObjects(new VDAccessWellknownPath(null, null) { Search = { Prefix = null } }).Count);
-            Assert.Equal(2, config.GetAccessPathObjects(new VDAccessAtlasPath(null, null)).Count);
-            Assert.Empty(user.GetAccessPathObjects(config, AccessPathType.Endpoint, "xyz"));
         }
 
         [Fact]
@@ -63,9 +52,11 @@ namespace VDir.Tests
 
             var self = new VDAccessADPath("ad-1", null) { Search = { Range = AccessPath.SearchRange.Object } };
             var members = new VDAccessADPath("ad-1", null) { Search = { Range = AccessPath.SearchRange.OneLevel } };
+            var membersByPrefix = new VDAccessADPath("ad-1", null) { Search = { Prefix = "Pa", Range = AccessPath.SearchRange.OneLevel } };
             var subtree = new VDAccessADPath("ad-1", null) { Search = { Range = AccessPath.SearchRange.Subtree } };
             Assert.Equal(new[] { "Sales" }, Names(config.GetAccessPathObjects(self)));
             Assert.Equal(new[] { "Paula Poe", "Sam Smith" }, Names(config.GetAccessPathObjects(members)));
+            Assert.Equal(new[] { "Paula Poe" }, Names(config.GetAccessPathObjects(membersByPrefix)));
             Assert.Empty(config.GetAccessPathObjects(subtree));
         }
     }

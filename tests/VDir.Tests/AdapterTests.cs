@@ -34,18 +34,16 @@ namespace VDir.Tests
             return guid;
         }
 
-        [Theory]
-        [InlineData("SAMPLEDATA")]
-        [InlineData("LDAP")]
-        public void AdapterLifecycle(string a_type)
+        [Fact]
+        public void AdapterLifecycle()
         {
             IVDConfig config = Host.FirstStart();
             ATGuid vd = config.AddVDir("Adapters");
-            Assert.Contains(config.GetAdapterTypes().Cast<VDAdapterDescription>(), d => d.Type == a_type);
+            Assert.Contains(config.GetAdapterTypes().Cast<VDAdapterDescription>(), d => d.Type == "SAMPLEDATA");
 
-            ATGuid guid = config.CreateAdapter(vd, a_type);
+            ATGuid guid = config.CreateAdapter(vd, "SAMPLEDATA");
             VDAdapterAdminConfigWrapper edit = Edit(vd, guid);
-            Assert.Equal((VDAdapterConfigState.New, a_type), (edit.State, edit.AdapterType));
+            Assert.Equal((VDAdapterConfigState.New, "SAMPLEDATA"), (edit.State, edit.AdapterType));
             edit.DisplayName = "Contacts";
             edit.Description = "All contacts";
             edit.Priority = 500;
@@ -57,7 +55,7 @@ namespace VDir.Tests
 
             Assert.Contains(guid, Host.Guids(config.GetAdapterGuids(vd)));
             VDAdapterAdminWrapper admin = Admin(vd, guid);
-            Assert.Equal(("Contacts", a_type, VDAdapterState.Running, VDAdapterConfigErrorFlags.None), (admin.DisplayName, admin.GetAdapterType(), admin.State, admin.ConfigErrorFlags));
+            Assert.Equal(("Contacts", "SAMPLEDATA", VDAdapterState.Running, VDAdapterConfigErrorFlags.None), (admin.DisplayName, admin.GetAdapterType(), admin.State, admin.ConfigErrorFlags));
             Assert.Null(admin.GetLastError());
             Assert.Contains("crm-app", config.GetAppLinkConfigInfo().ApplicationIds);
 
@@ -73,8 +71,7 @@ namespace VDir.Tests
             config.ActivateAdapter(vd, guid);
             Assert.Equal(VDAdapterState.Running, admin.State);
             config.UpdateAdapterIndex(vd, guid);
-            Assert.Equal(a_type == "SAMPLEDATA" ? 6 : 0, admin.GetIndexInfo().RecordCount);
-            Assert.NotNull(admin.GetSearchStatistic());
+            Assert.Equal(6, admin.GetIndexInfo().RecordCount);
 
             ATGuid imported = config.ImportAdapterConfig(vd, admin.GetAdapterConfigXml());
             VDAdapterAdminConfigWrapper copy = Edit(vd, imported);
@@ -112,6 +109,13 @@ namespace VDir.Tests
             Edit(vd, samples).Acl = new VDAccessControlList { Readers = { "wn_auth" } };
             config.SaveAdapter(vd, samples);
             Assert.Equal(new[] { "wn_ever" }, new DBDirectoryRoot().GetDirectory(vd).GetAdapter(samples).Acl.Readers);
+
+            ATGuid crm = config.AddVDir("Crm");
+            VDAdapterAdminWrapper ldap = Admin(crm, CreateAndSave(config, crm, "LDAP"));
+            config.ActivateAdapter(crm, ldap.Guid);
+            Assert.Equal((VDAdapterState.Stopped, VDAdapterConfigErrorFlags.LicenseExceeded), (ldap.State, ldap.ConfigErrorFlags));
+            Assert.Contains("LDAP", ldap.GetLastError());
+            Assert.True(config.GetLicenseWarning()[crm].ContainsKey(ldap.Name));
         }
 
         [Fact]

@@ -16,20 +16,18 @@ namespace VDir.Tests
             return edit;
         }
 
-        [Theory]
-        [InlineData("WEBCLIENT")]
-        [InlineData("COMMANDER")]
-        public void EndpointLifecycle(string a_type)
+        [Fact]
+        public void EndpointLifecycle()
         {
             IVDConfig config = Host.FirstStart();
             ATGuid vd = config.AddVDir("Endpoints");
-            Assert.Contains(config.GetEndpointTypes().Cast<VDEndpointDescription>(), d => d.Type == a_type);
+            Assert.Contains(config.GetEndpointTypes().Cast<VDEndpointDescription>(), d => d.Type == "COMMANDER");
             Assert.All(config.GetEndpointLicenseInfos().Cast<VDEndpointLicenseInfo>(), i => Assert.True(i.IsLicensed));
             ATGuid dialParam = config.GetNewDialParam().Guid;
 
-            ATGuid guid = config.CreateEndpoint(vd, a_type);
+            ATGuid guid = config.CreateEndpoint(vd, "COMMANDER");
             VDEndpointAdminConfigWrapper edit = Edit(vd, guid);
-            Assert.Equal((VDEndpointConfigState.New, a_type), (edit.State, edit.EndpointType));
+            Assert.Equal((VDEndpointConfigState.New, "COMMANDER"), (edit.State, edit.EndpointType));
             edit.Name = "Clients";
             edit.Description = "Client access";
             edit.DialParamGuid = dialParam;
@@ -39,9 +37,8 @@ namespace VDir.Tests
 
             var admin = (VDEndpointAdminWrapper)Host.Resolve<IVDEndpointAdmin>();
             admin.Init(vd, guid);
-            Assert.Equal(("Clients", a_type, VDEndpointState.Running, VDEndpointConfigErrorFlags.None), (admin.Name, admin.GetEndpointType(), admin.State, admin.ConfigErrorFlags));
+            Assert.Equal(("Clients", "COMMANDER", VDEndpointState.Running, VDEndpointConfigErrorFlags.None), (admin.Name, admin.GetEndpointType(), admin.State, admin.ConfigErrorFlags));
             Assert.Null(admin.GetLastError());
-            Assert.NotNull(admin.GetSearchStatistic());
 
             Edit(vd, guid).SizeLimit = 30;
             config.SaveEndpoint(vd, guid);

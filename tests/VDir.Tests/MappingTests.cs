@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using CALBEREL.Atlas;
 using CALBEREL.Atlas.VDir;
@@ -14,6 +15,17 @@ namespace VDir.Tests
         {
             a_mapping.TryGetMappingEntry(a_key, out VDMappingEntry entry);
             return entry.Source;
+        }
+
+        private static List<VDRecord> SourceData(IVDMappingAdminConfig a_mappingAdmin)
+        {
+            Assert.True(a_mappingAdmin.InitializeSourceDataConnection("Contact"));
+            var records = new List<VDRecord>();
+            for (VDRecord record = a_mappingAdmin.GetNextSourceData("Contact", null); record != null; record = a_mappingAdmin.GetNextSourceData("Contact", null))
+            {
+                records.Add(record);
+            }
+            return records;
         }
 
         [Fact]
@@ -40,18 +52,14 @@ namespace VDir.Tests
             adapterMapping.SetCurrentMapping("Contact", mapping);
             Assert.Equal("FirstName", Source(adapterMapping.GetDefaultMapping("Contact"), "firstName"));
 
-            Assert.True(adapterMapping.InitializeSourceDataConnection("Contact"));
-            VDRecord first = adapterMapping.GetNextSourceData("Contact", null);
-            Assert.Equal("Miller", adapterMapping.GetSourceDataTransferer("Contact").Transfer(first).Values["displayName"]);
-            for (int i = 1; i < 6; i++)
-            {
-                Assert.NotNull(adapterMapping.GetNextSourceData("Contact", null));
-            }
-            Assert.Null(adapterMapping.GetNextSourceData("Contact", null));
+            List<VDRecord> records = SourceData(adapterMapping);
+            Assert.Equal(("Miller", 6), (adapterMapping.GetSourceDataTransferer("Contact").Transfer(records[0]).Values["displayName"], records.Count));
             config.SaveAdapter(vd, samples);
 
             var endpointMapping = (VDMappingAdminConfigWrapper)Host.Resolve<IVDMappingAdminConfig>();
             endpointMapping.Init(vd, appLink);
+            records = SourceData(endpointMapping);
+            Assert.Equal(("Miller", 6), (records[0].Values["displayName"], records.Count));
             VDMapping endpoint = endpointMapping.GetCurrentMapping("Contact");
             endpoint.TryGetMappingEntry("email", out VDMappingEntry email);
             email.Source = "company";

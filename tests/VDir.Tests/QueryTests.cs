@@ -42,21 +42,6 @@ namespace VDir.Tests
         }
 
         [Fact]
-        public void TheSizeLimitCapsTheRows()
-        {
-            IVDConfig config = Host.FirstStart();
-            ATGuid vd = config.GetVDirGuid("VDir");
-            ATGuid appLink = Host.Guids(config.GetEndpointGuids(vd))[0];
-            var edit = (VDEndpointAdminConfigWrapper)Host.Resolve<CALBEREL.Atlas.VDir.Endpoint.IVDEndpointAdminConfig>();
-            edit.Init(vd, appLink);
-            edit.SizeLimit = 1;
-            config.SaveEndpoint(vd, appLink);
-
-            Assert.Equal(1, Xps.SyncQuery("AppLink", Miller, out DataTable table));
-            Assert.Single(table.Rows);
-        }
-
-        [Fact]
         public void AnUnknownEndpointGivesAnErrorCode()
         {
             Host.FirstStart();

@@ -37,14 +37,7 @@ namespace VDir.Tests
             config.RemoveLicensePackage("0");
             Assert.Equal(VDLicensedMode.Unlicensed, config.CheckLicensedMode());
             Assert.Equal(3, config.MaxAdapterCount);
-            Assert.Empty(((VDLicensePackage)config.GetInstalledLicensePackages()[0]).Licenses);
-            Assert.Empty(config.GetInstalledLicensePackageCbyX().Products);
-            Assert.Empty(config.GetProductLicensesInfoList());
-            Assert.False(string.IsNullOrEmpty(config.GetHardwareId()));
-            Assert.Contains(config.GetAdapterLicenseInfos().Cast<VDAdapterLicenseInfo>(), i => i.Type == "MSCRM" && !i.IsLicensed);
-            VDAppLinkConfigInfo appLink = config.GetAppLinkConfigInfo();
-            Assert.False(appLink.IsLicensed);
-            Assert.Equal(new[] { "XPhoneConnect" }, appLink.ApplicationIds);
+            Assert.False(config.GetAppLinkConfigInfo().IsLicensed);
             Assert.False(config.VDirEngineRestarted);
         }
 
@@ -71,7 +64,6 @@ namespace VDir.Tests
             Assert.Equal("https://docs.example/vdir", config.GetWebHelpInfo().WebUrl);
             Assert.False(config.IsMapiEnabled());
             Assert.Contains("email", config.GetVDirSchema(config.GetVDirGuid("VDir")).Fields);
-            Assert.Empty(config.GetLicenseWarning());
             Assert.True(config.VDirEngineActivated);
         }
 

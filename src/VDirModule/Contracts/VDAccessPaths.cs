@@ -83,8 +83,8 @@ namespace CALBEREL.Atlas.VDir.Security
         public AccessPathSearch Search { get; set; } = new AccessPathSearch();
 
         /// <summary>
-        /// Finds the principals of a source: by name prefix (the endpoints' rule), or, for
-        /// a_id, that principal itself (range Object) or its members (range OneLevel).
+        /// Finds the principals of a source, or, for a_id, that principal itself (range Object) or its
+        /// members (range OneLevel), whose names match the prefix (the endpoints' rule).
         /// </summary>
         internal static void Find(ArrayList a_result, IEnumerable<ATPrincipal> a_source, string a_id, AccessPathSearch a_search, Func<ATPrincipal, IVDAccessPath> a_wrap)
         {
@@ -101,18 +101,16 @@ namespace CALBEREL.Atlas.VDir.Security
                 {
                     continue;
                 }
-                if (!VDEndpointPathObjects.isNameValid(principal.Name, prefix))
-                {
-                    continue;
-                }
+                var hits = new List<ATPrincipal>();
                 if (a_id == null || range == AccessPath.SearchRange.Object)
                 {
-                    a_result.Add(a_wrap(principal));
+                    hits.Add(principal);
                 }
                 else if (range == AccessPath.SearchRange.OneLevel)
                 {
-                    principals.FindAll(p => principal.MemberIds.Contains(p.Id)).ForEach(p => a_result.Add(a_wrap(p)));
+                    hits = principals.FindAll(p => principal.MemberIds.Contains(p.Id));
                 }
+                hits.FindAll(p => VDEndpointPathObjects.isNameValid(p.Name, prefix)).ForEach(p => a_result.Add(a_wrap(p)));
             }
         }
     }
