@@ -125,11 +125,6 @@ namespace CALBEREL.Atlas
         public T Value { get; private set; }
 
         public string Error { get; private set; }
-
-        public bool IsSuccess
-        {
-            get { return Error == null; }
-        }
     }
 
     /// <summary>

@@ -134,10 +134,10 @@ namespace CALBEREL.Atlas.Directory
     {
         internal class Entry
         {
-            public ATGuid Parent;
-            public string Rdn;
-            public string ObjectClass;
-            public Dictionary<string, object> Attributes = new Dictionary<string, object>();
+            public ATGuid Parent { get; set; }
+            public string Rdn { get; set; }
+            public string ObjectClass { get; set; }
+            public Dictionary<string, object> Attributes { get; } = new Dictionary<string, object>();
         }
 
         private static readonly object s_lock = new object();

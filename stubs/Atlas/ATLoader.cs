@@ -1,6 +1,5 @@
 // Stand-in of the Atlas loader: registers the modules, starts and stops them, hands out their objects,
 // and the object factory with its two Unity containers. See README.md.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;

@@ -212,18 +212,65 @@ namespace CALBEREL.Atlas.Log
             }
         }
 
-        public void LOG_ERROR(string a_source, Exception a_exception) { Write(ATLogLevel.Error, a_source, a_exception.ToString()); }
-        public void LOG_ERROR(string a_source, string a_text) { Write(ATLogLevel.Error, a_source, a_text); }
-        public void LOG_ERROR(string a_source, ATFormatString a_text) { Write(ATLogLevel.Error, a_source, a_text.ToString()); }
-        public void LOG_ERROR(ATLogEventType a_type, string a_source, string a_text) { Write(ATLogLevel.Error, a_source, a_text); }
-        public void LOG_DEBUGHIGH(string a_source, string a_format, params object[] a_args) { Write(ATLogLevel.DebugHigh, a_source, string.Format(a_format, a_args)); }
-        public void LOG_DEBUGHIGH(string a_source, ATFormatString a_text) { Write(ATLogLevel.DebugHigh, a_source, a_text.ToString()); }
-        public void LOG_DEBUG(string a_source, string a_text) { Write(ATLogLevel.Debug, a_source, a_text); }
-        public void LOG_DEBUG(string a_source, Exception a_exception) { Write(ATLogLevel.Debug, a_source, a_exception.ToString()); }
-        public void LOG_INFO(ATLogEventType a_type, string a_source, string a_format, params object[] a_args) { Write(ATLogLevel.Info, a_source, string.Format(a_format, a_args)); }
-        public void TRACE(string a_format, params object[] a_args) { Write(ATLogLevel.DebugHigh, "TRACE", string.Format(a_format, a_args)); }
-        public void ERROR(Exception a_exception) { Write(ATLogLevel.Error, "ERROR", a_exception.ToString()); }
-        public void WARNING(Exception a_exception) { Write(ATLogLevel.Warning, "WARNING", a_exception.ToString()); }
+        public void LOG_ERROR(string a_source, Exception a_exception)
+        {
+            Write(ATLogLevel.Error, a_source, a_exception.ToString());
+        }
+
+        public void LOG_ERROR(string a_source, string a_text)
+        {
+            Write(ATLogLevel.Error, a_source, a_text);
+        }
+
+        public void LOG_ERROR(string a_source, ATFormatString a_text)
+        {
+            Write(ATLogLevel.Error, a_source, a_text.ToString());
+        }
+
+        public void LOG_ERROR(ATLogEventType a_type, string a_source, string a_text)
+        {
+            Write(ATLogLevel.Error, a_source, a_text);
+        }
+
+        public void LOG_DEBUGHIGH(string a_source, string a_format, params object[] a_args)
+        {
+            Write(ATLogLevel.DebugHigh, a_source, string.Format(a_format, a_args));
+        }
+
+        public void LOG_DEBUGHIGH(string a_source, ATFormatString a_text)
+        {
+            Write(ATLogLevel.DebugHigh, a_source, a_text.ToString());
+        }
+
+        public void LOG_DEBUG(string a_source, string a_text)
+        {
+            Write(ATLogLevel.Debug, a_source, a_text);
+        }
+
+        public void LOG_DEBUG(string a_source, Exception a_exception)
+        {
+            Write(ATLogLevel.Debug, a_source, a_exception.ToString());
+        }
+
+        public void LOG_INFO(ATLogEventType a_type, string a_source, string a_format, params object[] a_args)
+        {
+            Write(ATLogLevel.Info, a_source, string.Format(a_format, a_args));
+        }
+
+        public void TRACE(string a_format, params object[] a_args)
+        {
+            Write(ATLogLevel.DebugHigh, "TRACE", string.Format(a_format, a_args));
+        }
+
+        public void ERROR(Exception a_exception)
+        {
+            Write(ATLogLevel.Error, "ERROR", a_exception.ToString());
+        }
+
+        public void WARNING(Exception a_exception)
+        {
+            Write(ATLogLevel.Warning, "WARNING", a_exception.ToString());
+        }
     }
 
     /// <summary>

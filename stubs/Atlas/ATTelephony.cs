@@ -1,5 +1,4 @@
 // Stand-in of the Atlas telephony configuration: an in-memory store of dial parameters. See README.md.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -18,9 +17,6 @@ namespace CALBEREL.Atlas.Telephony.Config
     {
         public ATGuid Guid { get; set; }
         public string Name { get; set; }
-        public string CountryCode { get; set; }
-        public string AreaCode { get; set; }
-        public string OutsideLine { get; set; }
 
         internal ATTDialParamObjectSerial Copy()
         {

@@ -20,9 +20,20 @@ namespace CALBEREL.Atlas.VDir.Engine
     /// </summary>
     public class VDEngineModuleInfo : ATModuleInfo
     {
-        public override string ModuleId { get { return "VDirEngine"; } }
-        public override string ModuleName { get { return "VDir engine (stand-in)"; } }
-        public override int SetupIdCurrent { get { return 1; } }
+        public override string ModuleId
+        {
+            get { return "VDirEngine"; }
+        }
+
+        public override string ModuleName
+        {
+            get { return "VDir engine (stand-in)"; }
+        }
+
+        public override int SetupIdCurrent
+        {
+            get { return 1; }
+        }
 
         protected override ATModuleInitResult InitInternal()
         {
@@ -56,16 +67,22 @@ namespace CALBEREL.Atlas.VDir.Engine
 
         internal class VDir
         {
-            public VDDirectorySerial Serial;
-            public Dictionary<ATGuid, VDEngineAdapter> Adapters = new Dictionary<ATGuid, VDEngineAdapter>();
-            public Dictionary<ATGuid, VDEngineEndpoint> Endpoints = new Dictionary<ATGuid, VDEngineEndpoint>();
+            public VDDirectorySerial Serial { get; set; }
+            public Dictionary<ATGuid, VDEngineAdapter> Adapters { get; } = new Dictionary<ATGuid, VDEngineAdapter>();
+            public Dictionary<ATGuid, VDEngineEndpoint> Endpoints { get; } = new Dictionary<ATGuid, VDEngineEndpoint>();
         }
 
         public static VDEngine Instance { get; } = new VDEngine();
 
+        #region MEMBERS
+
         private readonly object m_lock = new object();
         private Dictionary<ATGuid, VDir> m_vdirs = new Dictionary<ATGuid, VDir>();
         private int m_maxAdapterCount;
+
+        #endregion
+
+        #region PROPERTIES
 
         public VDEngineState State { get; private set; }
         public VDLicensedMode LicensedMode { get; private set; }
@@ -75,8 +92,16 @@ namespace CALBEREL.Atlas.VDir.Engine
 
         internal IEnumerable<VDir> VDirs
         {
-            get { lock (m_lock) { return m_vdirs.Values.ToList(); } }
+            get
+            {
+                lock (m_lock)
+                {
+                    return m_vdirs.Values.ToList();
+                }
+            }
         }
+
+        #endregion
 
         /// <summary>The records an adapter serves: the sample file for SAMPLEDATA, none for the others.</summary>
         public static IEnumerable<VDRecord> GetRecords(VDAdapterSerial a_adapter)
@@ -84,7 +109,7 @@ namespace CALBEREL.Atlas.VDir.Engine
             return a_adapter.AdapterType == "SAMPLEDATA" ? VDEngineData.Samples : new List<VDRecord>();
         }
 
-        #region state
+        #region IVDEngine Members
 
         public bool IsShutdown
         {
@@ -131,10 +156,6 @@ namespace CALBEREL.Atlas.VDir.Engine
         {
             LicenseInfo = a_licenseInfo;
         }
-
-        #endregion
-
-        #region VDirs
 
         private VDir GetVDir(ATGuid a_vdGuid)
         {
@@ -188,10 +209,6 @@ namespace CALBEREL.Atlas.VDir.Engine
             return new[] { "XPhoneConnect" };
         }
 
-        #endregion
-
-        #region cloud
-
         public VDResult<string, VDResultError> TryRegisterTenant(string a_accessToken, string a_companyName, string a_companyAddress, string a_adminName, string a_adminEmail)
         {
             return new VDResult<string, VDResultError>(null, new VDResultError(NoCloud));
@@ -232,10 +249,6 @@ namespace CALBEREL.Atlas.VDir.Engine
             ReportedVersion = a_version;
             Product = a_product;
         }
-
-        #endregion
-
-        #region adapters
 
         private static string UniqueName(IEnumerable<string> a_used, string a_name)
         {
@@ -390,7 +403,6 @@ namespace CALBEREL.Atlas.VDir.Engine
         public void UpdateAdapterIndex(ATGuid a_vdGuid, ATGuid a_adapterGuid)
         {
             VDEngineAdapter adapter = GetAdapterOrThrow(a_vdGuid, a_adapterGuid);
-            adapter.IndexInfo.LastUpdate = DateTime.UtcNow;
             adapter.IndexInfo.RecordCount = GetRecords(adapter.Serial).Count();
         }
 
@@ -410,10 +422,6 @@ namespace CALBEREL.Atlas.VDir.Engine
             }
             return result;
         }
-
-        #endregion
-
-        #region endpoints
 
         public ArrayList GetEndpointTypes()
         {

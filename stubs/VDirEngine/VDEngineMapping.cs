@@ -93,8 +93,8 @@ namespace CALBEREL.Atlas.VDir.Engine
     {
         private const string ColumnPrefix = "Column=";
         private IEnumerator<VDRecord> m_sourceData;
-        protected readonly VDEngine m_engine;
-        protected readonly TSerial m_serial;
+        private readonly VDEngine m_engine;
+        private readonly TSerial m_serial;
 
         protected VDEngineMappingConfig(VDEngine a_engine, ATGuid a_vdGuid, TSerial a_serial)
         {
@@ -104,6 +104,17 @@ namespace CALBEREL.Atlas.VDir.Engine
         }
 
         public ATGuid VDirGuid { get; private set; }
+
+        protected VDEngine Engine
+        {
+            get { return m_engine; }
+        }
+
+        /// <summary>The serial that this configuration edits.</summary>
+        protected TSerial Serial
+        {
+            get { return m_serial; }
+        }
 
         /// <summary>A copy of the serial, so that later edits do not reach the object it configures.</summary>
         public TSerial GetConfiguration()

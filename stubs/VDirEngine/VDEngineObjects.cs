@@ -19,7 +19,7 @@ namespace CALBEREL.Atlas.VDir.Engine
         public VDEngineAdapterConfig(VDEngine a_engine, ATGuid a_vdGuid, VDAdapterSerial a_serial, VDAdapterConfigState a_state)
             : base(a_engine, a_vdGuid, a_serial)
         {
-            m_serial.ConfigStringCollection = m_serial.ConfigStringCollection ?? new StringCollection();
+            Serial.ConfigStringCollection = Serial.ConfigStringCollection ?? new StringCollection();
             State = a_state;
         }
 
@@ -44,58 +44,135 @@ namespace CALBEREL.Atlas.VDir.Engine
             return line == null ? null : line.Substring(DbApplicationPrefix.Length);
         }
 
-        #region IVDAdapterConfig
+        #region IVDAdapterConfig Members
 
         public void ModifyAdapter()
         {
-            m_engine.ModifyAdapter(VDirGuid, GetConfiguration());
+            Engine.ModifyAdapter(VDirGuid, GetConfiguration());
         }
 
         #endregion
 
-        #region IVDAdapterAdminConfig
+        #region IVDAdapterAdminConfig Members
 
-        public ATGuid Guid { get { return m_serial.Guid; } }
+        public ATGuid Guid
+        {
+            get { return Serial.Guid; }
+        }
+
         public VDAdapterConfigState State { get; private set; }
-        public string AdapterType { get { return m_serial.AdapterType; } }
-        public string Name { get { return m_serial.Name; } set { m_serial.Name = value; } }
-        public string DisplayName { get { return m_serial.DisplayName; } set { m_serial.DisplayName = value; } }
-        public string Description { get { return m_serial.Description; } set { m_serial.Description = value; } }
-        public VDAccessControlList Acl { get { return m_serial.Acl; } set { m_serial.Acl = value; } }
-        public ATGuid DialParamGuid { get { return m_serial.DialParamGuid; } set { m_serial.DialParamGuid = value; } }
-        public bool Autostart { get { return m_serial.Autostart; } set { m_serial.Autostart = value; } }
-        public VDAdapterCache Cache { get { return m_serial.Cache; } set { m_serial.Cache = value; } }
-        public string Classification { get { return m_serial.Classification; } set { m_serial.Classification = value; } }
-        public int Priority { get { return m_serial.Priority; } set { m_serial.Priority = value; } }
-        public bool UseFuzzySearch { get { return m_serial.UseFuzzySearch; } set { m_serial.UseFuzzySearch = value; } }
+
+        public string AdapterType
+        {
+            get { return Serial.AdapterType; }
+        }
+
+        public string Name
+        {
+            get { return Serial.Name; }
+            set { Serial.Name = value; }
+        }
+
+        public string DisplayName
+        {
+            get { return Serial.DisplayName; }
+            set { Serial.DisplayName = value; }
+        }
+
+        public string Description
+        {
+            get { return Serial.Description; }
+            set { Serial.Description = value; }
+        }
+
+        public VDAccessControlList Acl
+        {
+            get { return Serial.Acl; }
+            set { Serial.Acl = value; }
+        }
+
+        public ATGuid DialParamGuid
+        {
+            get { return Serial.DialParamGuid; }
+            set { Serial.DialParamGuid = value; }
+        }
+
+        public bool Autostart
+        {
+            get { return Serial.Autostart; }
+            set { Serial.Autostart = value; }
+        }
+
+        public VDAdapterCache Cache
+        {
+            get { return Serial.Cache; }
+            set { Serial.Cache = value; }
+        }
+
+        public string Classification
+        {
+            get { return Serial.Classification; }
+            set { Serial.Classification = value; }
+        }
+
+        public int Priority
+        {
+            get { return Serial.Priority; }
+            set { Serial.Priority = value; }
+        }
+
+        public bool UseFuzzySearch
+        {
+            get { return Serial.UseFuzzySearch; }
+            set { Serial.UseFuzzySearch = value; }
+        }
 
         /// <summary>The database application that AppLink clients use for this adapter's data.</summary>
         public string DbApplicaton
         {
             get
             {
-                return GetDbApplication(m_serial);
+                return GetDbApplication(Serial);
             }
             set
             {
-                string old = GetDbApplication(m_serial);
-                m_serial.ConfigStringCollection.Remove(DbApplicationPrefix + old);
+                string old = GetDbApplication(Serial);
+                Serial.ConfigStringCollection.Remove(DbApplicationPrefix + old);
                 if (!string.IsNullOrEmpty(value))
                 {
-                    m_serial.ConfigStringCollection.Add(DbApplicationPrefix + value);
+                    Serial.ConfigStringCollection.Add(DbApplicationPrefix + value);
                 }
             }
         }
 
         #endregion
 
-        #region mapping admin
+        #region IVDMappingAdminConfig Members
 
-        protected override Dictionary<string, VDMapping> Mappings { get { return m_serial.Mapping; } }
-        protected override StringCollection ConfigStrings { get { return m_serial.ConfigStringCollection; } }
-        protected override IEnumerable<string> SourceColumnIds { get { return VDEngineData.SourceColumns; } }
-        protected override IEnumerable<string> DestinationColumnIds { get { return VDEngineData.ContactFields.Concat(VDEngineData.AdapterFields); } }
-        protected override IEnumerable<VDRecord> SourceData { get { return VDEngine.GetRecords(m_serial); } }
+        protected override Dictionary<string, VDMapping> Mappings
+        {
+            get { return Serial.Mapping; }
+        }
+
+        protected override StringCollection ConfigStrings
+        {
+            get { return Serial.ConfigStringCollection; }
+        }
+
+        protected override IEnumerable<string> SourceColumnIds
+        {
+            get { return VDEngineData.SourceColumns; }
+        }
+
+        protected override IEnumerable<string> DestinationColumnIds
+        {
+            get { return VDEngineData.ContactFields.Concat(VDEngineData.AdapterFields); }
+        }
+
+        protected override IEnumerable<VDRecord> SourceData
+        {
+            get { return VDEngine.GetRecords(Serial); }
+        }
 
         public override VDMapping GetDefaultMapping(string a_mappingKey)
         {
@@ -106,37 +183,93 @@ namespace CALBEREL.Atlas.VDir.Engine
     }
 
     /// <summary>
-    /// An adapter of the engine.
+    /// An adapter or endpoint of the engine: its serial, its VDir, its last error and its search counters.
     /// </summary>
-    public class VDEngineAdapter : IVDAdapter, IVDAdapterAdmin
+    public abstract class VDEngineObject<TSerial>
     {
         private readonly VDEngine m_engine;
 
-        public VDEngineAdapter(VDEngine a_engine, ATGuid a_vdGuid, VDAdapterSerial a_serial)
+        protected VDEngineObject(VDEngine a_engine, ATGuid a_vdGuid, TSerial a_serial)
         {
             m_engine = a_engine;
             VDirGuid = a_vdGuid;
             Serial = a_serial;
         }
 
-        public VDAdapterSerial Serial { get; set; }
-        public VDAdapterState State { get; set; }
-        public VDAdapterConfigErrorFlags ConfigErrorFlags { get; set; }
+        public TSerial Serial { get; set; }
+        public ATGuid VDirGuid { get; private set; }
         public string LastError { get; set; }
         public VDSearchStatistic Statistic { get; } = new VDSearchStatistic();
+
+        protected VDEngine Engine
+        {
+            get { return m_engine; }
+        }
+
+        public string GetProxyType()
+        {
+            return VDEngine.ProxyType;
+        }
+
+        public string GetLastError()
+        {
+            return LastError;
+        }
+
+        public void ResetLastError()
+        {
+            LastError = null;
+        }
+
+        public VDSearchStatistic GetSearchStatistic()
+        {
+            return Statistic;
+        }
+    }
+
+    /// <summary>
+    /// An adapter of the engine.
+    /// </summary>
+    public class VDEngineAdapter : VDEngineObject<VDAdapterSerial>, IVDAdapter, IVDAdapterAdmin
+    {
+        public VDEngineAdapter(VDEngine a_engine, ATGuid a_vdGuid, VDAdapterSerial a_serial)
+            : base(a_engine, a_vdGuid, a_serial)
+        {
+        }
+
+        public VDAdapterState State { get; set; }
+        public VDAdapterConfigErrorFlags ConfigErrorFlags { get; set; }
         public VDIndexInfo IndexInfo { get; } = new VDIndexInfo();
 
-        public ATGuid Guid { get { return Serial.Guid; } }
-        public ATGuid VDirGuid { get; private set; }
-        public string Name { get { return Serial.Name; } }
-        public string DisplayName { get { return Serial.DisplayName; } }
-        public string GetProxyType() { return VDEngine.ProxyType; }
-        public string GetAdapterType() { return Serial.AdapterType; }
-        public string GetLastError() { return LastError; }
-        public void ResetLastError() { LastError = null; }
-        public string GetAdapterConfigXml() { return VDEngineData.ToXml(Serial); }
-        public VDSearchStatistic GetSearchStatistic() { return Statistic; }
-        public VDIndexInfo GetIndexInfo() { return IndexInfo; }
+        public ATGuid Guid
+        {
+            get { return Serial.Guid; }
+        }
+
+        public string Name
+        {
+            get { return Serial.Name; }
+        }
+
+        public string DisplayName
+        {
+            get { return Serial.DisplayName; }
+        }
+
+        public string GetAdapterType()
+        {
+            return Serial.AdapterType;
+        }
+
+        public string GetAdapterConfigXml()
+        {
+            return VDEngineData.ToXml(Serial);
+        }
+
+        public VDIndexInfo GetIndexInfo()
+        {
+            return IndexInfo;
+        }
 
         /// <summary>The records of this adapter with its mapping applied: the records of its VDir.</summary>
         public IEnumerable<VDRecord> GetVDirRecords()
@@ -147,7 +280,7 @@ namespace CALBEREL.Atlas.VDir.Engine
 
         public IVDAdapterAdminConfig GetAdapterConfig()
         {
-            return new VDEngineAdapterConfig(m_engine, VDirGuid, VDEngineData.Clone(Serial), VDAdapterConfigState.Existing);
+            return new VDEngineAdapterConfig(Engine, VDirGuid, VDEngineData.Clone(Serial), VDAdapterConfigState.Existing);
         }
     }
 
@@ -159,7 +292,7 @@ namespace CALBEREL.Atlas.VDir.Engine
         public VDEngineEndpointConfig(VDEngine a_engine, ATGuid a_vdGuid, VDEndpointSerial a_serial, VDEndpointConfigState a_state)
             : base(a_engine, a_vdGuid, a_serial)
         {
-            m_serial.ConfigStringCollection = m_serial.ConfigStringCollection ?? new StringCollection();
+            Serial.ConfigStringCollection = Serial.ConfigStringCollection ?? new StringCollection();
             State = a_state;
         }
 
@@ -173,36 +306,93 @@ namespace CALBEREL.Atlas.VDir.Engine
             return mapping;
         }
 
-        #region IVDEndpointConfig
+        #region IVDEndpointConfig Members
 
         public void ModifyEndpoint()
         {
-            m_engine.ModifyEndpoint(VDirGuid, GetConfiguration());
+            Engine.ModifyEndpoint(VDirGuid, GetConfiguration());
         }
 
         #endregion
 
-        #region IVDEndpointAdminConfig
+        #region IVDEndpointAdminConfig Members
 
-        public ATGuid Guid { get { return m_serial.Guid; } }
+        public ATGuid Guid
+        {
+            get { return Serial.Guid; }
+        }
+
         public VDEndpointConfigState State { get; private set; }
-        public string EndpointType { get { return m_serial.EndpointType; } }
-        public string Name { get { return m_serial.Name; } set { m_serial.Name = value; } }
-        public string Description { get { return m_serial.Description; } set { m_serial.Description = value; } }
-        public ATGuid DialParamGuid { get { return m_serial.DialParamGuid; } set { m_serial.DialParamGuid = value; } }
-        public VDPhoneNumberFormat PhoneNumberFormat { get { return m_serial.PhoneNumberFormat; } set { m_serial.PhoneNumberFormat = value; } }
-        public bool Autostart { get { return m_serial.Autostart; } set { m_serial.Autostart = value; } }
-        public int SizeLimit { get { return m_serial.SizeLimit; } set { m_serial.SizeLimit = value; } }
+
+        public string EndpointType
+        {
+            get { return Serial.EndpointType; }
+        }
+
+        public string Name
+        {
+            get { return Serial.Name; }
+            set { Serial.Name = value; }
+        }
+
+        public string Description
+        {
+            get { return Serial.Description; }
+            set { Serial.Description = value; }
+        }
+
+        public ATGuid DialParamGuid
+        {
+            get { return Serial.DialParamGuid; }
+            set { Serial.DialParamGuid = value; }
+        }
+
+        public VDPhoneNumberFormat PhoneNumberFormat
+        {
+            get { return Serial.PhoneNumberFormat; }
+            set { Serial.PhoneNumberFormat = value; }
+        }
+
+        public bool Autostart
+        {
+            get { return Serial.Autostart; }
+            set { Serial.Autostart = value; }
+        }
+
+        public int SizeLimit
+        {
+            get { return Serial.SizeLimit; }
+            set { Serial.SizeLimit = value; }
+        }
 
         #endregion
 
-        #region mapping admin
+        #region IVDMappingAdminConfig Members
 
-        protected override Dictionary<string, VDMapping> Mappings { get { return m_serial.Mapping; } }
-        protected override StringCollection ConfigStrings { get { return m_serial.ConfigStringCollection; } }
-        protected override IEnumerable<string> SourceColumnIds { get { return VDEngineData.ContactFields.Concat(VDEngineData.AdapterFields); } }
-        protected override IEnumerable<string> DestinationColumnIds { get { return VDEngineData.ContactFields; } }
-        protected override IEnumerable<VDRecord> SourceData { get { return VDEndpointXPS.RunningAdapters(VDirGuid).SelectMany(a => a.GetVDirRecords()); } }
+        protected override Dictionary<string, VDMapping> Mappings
+        {
+            get { return Serial.Mapping; }
+        }
+
+        protected override StringCollection ConfigStrings
+        {
+            get { return Serial.ConfigStringCollection; }
+        }
+
+        protected override IEnumerable<string> SourceColumnIds
+        {
+            get { return VDEngineData.ContactFields.Concat(VDEngineData.AdapterFields); }
+        }
+
+        protected override IEnumerable<string> DestinationColumnIds
+        {
+            get { return VDEngineData.ContactFields; }
+        }
+
+        protected override IEnumerable<VDRecord> SourceData
+        {
+            get { return VDEndpointXPS.RunningAdapters(VDirGuid).SelectMany(a => a.GetVDirRecords()); }
+        }
 
         public override VDMapping GetDefaultMapping(string a_mappingKey)
         {
@@ -215,31 +405,34 @@ namespace CALBEREL.Atlas.VDir.Engine
     /// <summary>
     /// An endpoint of the engine.
     /// </summary>
-    public class VDEngineEndpoint : IVDEndpoint, IVDEndpointAdmin
+    public class VDEngineEndpoint : VDEngineObject<VDEndpointSerial>, IVDEndpoint, IVDEndpointAdmin
     {
-        private readonly VDEngine m_engine;
-
         public VDEngineEndpoint(VDEngine a_engine, ATGuid a_vdGuid, VDEndpointSerial a_serial)
+            : base(a_engine, a_vdGuid, a_serial)
         {
-            m_engine = a_engine;
-            VDirGuid = a_vdGuid;
-            Serial = a_serial;
         }
 
-        public VDEndpointSerial Serial { get; set; }
         public VDEndpointState State { get; set; }
-        public string LastError { get; set; }
-        public VDSearchStatistic Statistic { get; } = new VDSearchStatistic();
 
-        public ATGuid Guid { get { return Serial.Guid; } }
-        public ATGuid VDirGuid { get; private set; }
-        public string Name { get { return Serial.Name; } }
-        public string GetProxyType() { return VDEngine.ProxyType; }
-        public string GetEndpointType() { return Serial.EndpointType; }
-        public string GetLastError() { return LastError; }
-        public void ResetLastError() { LastError = null; }
-        public string GetEndpointConfigXml() { return VDEngineData.ToXml(Serial); }
-        public VDSearchStatistic GetSearchStatistic() { return Statistic; }
+        public ATGuid Guid
+        {
+            get { return Serial.Guid; }
+        }
+
+        public string Name
+        {
+            get { return Serial.Name; }
+        }
+
+        public string GetEndpointType()
+        {
+            return Serial.EndpointType;
+        }
+
+        public string GetEndpointConfigXml()
+        {
+            return VDEngineData.ToXml(Serial);
+        }
 
         public VDEndpointConfigErrorFlags ConfigErrorFlags
         {
@@ -248,7 +441,7 @@ namespace CALBEREL.Atlas.VDir.Engine
 
         public IVDEndpointAdminConfig GetEndpointConfig()
         {
-            return new VDEngineEndpointConfig(m_engine, VDirGuid, VDEngineData.Clone(Serial), VDEndpointConfigState.Existing);
+            return new VDEngineEndpointConfig(Engine, VDirGuid, VDEngineData.Clone(Serial), VDEndpointConfigState.Existing);
         }
     }
 }

@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
-using CALBEREL.Atlas;
 using CALBEREL.Atlas.Telephony.Config;
 using CALBEREL.Atlas.VDir;
-using CALBEREL.Atlas.VDir.Adapter;
 using Xunit;
 
 namespace VDir.Tests
@@ -15,12 +13,12 @@ namespace VDir.Tests
         {
             IVDConfig config = Host.FirstStart();
             ATTDialParamObjectSerial dialParam = config.GetNewDialParam();
-            dialParam.CountryCode = "49";
+            dialParam.Name = "Munich";
             config.CreateDialParam(ref dialParam);
-            dialParam.AreaCode = "89";
+            dialParam.Name = "Munich office";
             config.ModifyDialParam(ref dialParam);
 
-            Assert.Equal(("49", "89"), (config.GetDialParam(dialParam.Guid).CountryCode, config.GetDialParam(dialParam.Guid).AreaCode));
+            Assert.Equal("Munich office", config.GetDialParam(dialParam.Guid).Name);
             Assert.Contains(config.GetAllDialParams().Cast<ATTDialParamObjectSerial>(), d => d.Guid == dialParam.Guid);
             config.RemoveDialParam(dialParam.Guid);
             Assert.Null(config.GetDialParam(dialParam.Guid));
@@ -52,7 +50,7 @@ namespace VDir.Tests
             Assert.Contains("No cloud connection", config.TryRegisterTenant("token", "Company", "Street 1", "Admin", "admin@company.example").Error.Message);
             Assert.True(config.TryUnregisterTenant("token").IsFailure);
             Assert.True(config.GetVDirLicenseUrl().IsFailure);
-            Assert.False(config.GetM365AppPermissions(new VDM365AppConfig { TenantId = "t" }).IsSuccess);
+            Assert.NotNull(config.GetM365AppPermissions(new VDM365AppConfig { TenantId = "t" }).Error);
         }
 
         [Fact]

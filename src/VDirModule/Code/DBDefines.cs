@@ -1,4 +1,3 @@
-
 namespace CALBEREL.Atlas.VDir {
 	/// <summary>
 	/// Contains definitions of the LDAP directory and internal names 

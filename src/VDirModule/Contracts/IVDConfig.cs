@@ -21,7 +21,7 @@ namespace CALBEREL.Atlas.VDir
     /// </summary>
     public interface IVDConfig
     {
-        #region VDir
+        #region IVDConfig Members
 
         void Init();
         int GetInterfaceVersion();
@@ -51,9 +51,6 @@ namespace CALBEREL.Atlas.VDir
         bool MayModifyVDir { get; }
         bool MayDeleteVDir { get; }
 
-        #endregion
-
-        #region Adapter
 
         ATGuid CreateAdapter(ATGuid a_vdGuid, string a_type);
         void SaveAdapter(ATGuid a_vdGuid, ATGuid a_adapterGuid);
@@ -71,9 +68,6 @@ namespace CALBEREL.Atlas.VDir
         ATGuid ImportAdapterConfig(ATGuid a_vdGuid, string a_configXml);
         void UpdateAdapterIndex(ATGuid a_vdGuid, ATGuid a_adapterGuid);
 
-        #endregion
-
-        #region Endpoint
 
         ATGuid CreateEndpoint(ATGuid a_vdGuid, string a_type);
         void SaveEndpoint(ATGuid a_vdGuid, ATGuid a_endpointGuid);
@@ -92,7 +86,7 @@ namespace CALBEREL.Atlas.VDir
 
         #endregion
 
-        #region Dial parameters
+        #region IATTConfig Members
 
         ATTDialParamObjectSerial GetNewDialParam();
         void ModifyDialParam(ref ATTDialParamObjectSerial a_dialParam);
@@ -103,7 +97,7 @@ namespace CALBEREL.Atlas.VDir
 
         #endregion
 
-        #region License
+        #region IATTLicense Members
 
         void AddLicensePackage(string a_fileName, string a_licenseString);
         void RemoveLicensePackage(string a_licenseNumber);
@@ -119,7 +113,7 @@ namespace CALBEREL.Atlas.VDir
 
         #endregion
 
-        #region User
+        #region IVDConfigUser Members
 
         ArrayList GetAccessPathObjects(IVDAccessPath a_basePath);
         VDWebHelpInfo GetWebHelpInfo();

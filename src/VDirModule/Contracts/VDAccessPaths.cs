@@ -16,9 +16,6 @@ namespace CALBEREL.Atlas.VDir.Security
         [DataMember]
         public List<string> Readers { get; set; } = new List<string>();
 
-        [DataMember]
-        public List<string> Writers { get; set; } = new List<string>();
-
         /// <summary>Everyone may read, nobody may write.</summary>
         public static VDAccessControlList EveryoneReadOnly
         {

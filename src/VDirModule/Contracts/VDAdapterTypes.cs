@@ -103,7 +103,6 @@ namespace CALBEREL.Atlas.VDir.Adapter
 
     public class VDIndexInfo
     {
-        public DateTime LastUpdate { get; set; }
         public int RecordCount { get; set; }
     }
 
@@ -113,21 +112,50 @@ namespace CALBEREL.Atlas.VDir.Adapter
     [DataContract]
     public class VDAdapterSerial
     {
-        [DataMember] public ATGuid Guid { get; set; }
-        [DataMember] public string Name { get; set; }
-        [DataMember] public string DisplayName { get; set; }
-        [DataMember] public string Description { get; set; }
-        [DataMember] public string AdapterType { get; set; }
-        [DataMember] public string SerialData { get; set; }
-        [DataMember] public StringCollection ConfigStringCollection { get; set; }
-        [DataMember] public VDAccessControlList Acl { get; set; }
-        [DataMember] public ATGuid DialParamGuid { get; set; }
-        [DataMember] public bool Autostart { get; set; }
-        [DataMember] public VDAdapterCache Cache { get; set; }
-        [DataMember] public string Classification { get; set; }
-        [DataMember] public int Priority { get; set; }
-        [DataMember] public bool UseFuzzySearch { get; set; }
-        [DataMember] public Dictionary<string, VDMapping> Mapping { get; private set; } = new Dictionary<string, VDMapping>();
+        [DataMember]
+        public ATGuid Guid { get; set; }
+
+        [DataMember]
+        public string Name { get; set; }
+
+        [DataMember]
+        public string DisplayName { get; set; }
+
+        [DataMember]
+        public string Description { get; set; }
+
+        [DataMember]
+        public string AdapterType { get; set; }
+
+        [DataMember]
+        public string SerialData { get; set; }
+
+        [DataMember]
+        public StringCollection ConfigStringCollection { get; set; }
+
+        [DataMember]
+        public VDAccessControlList Acl { get; set; }
+
+        [DataMember]
+        public ATGuid DialParamGuid { get; set; }
+
+        [DataMember]
+        public bool Autostart { get; set; }
+
+        [DataMember]
+        public VDAdapterCache Cache { get; set; }
+
+        [DataMember]
+        public string Classification { get; set; }
+
+        [DataMember]
+        public int Priority { get; set; }
+
+        [DataMember]
+        public bool UseFuzzySearch { get; set; }
+
+        [DataMember]
+        public Dictionary<string, VDMapping> Mapping { get; private set; } = new Dictionary<string, VDMapping>();
     }
 
     public class VDAdapterDescription

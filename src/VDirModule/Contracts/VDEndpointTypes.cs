@@ -98,17 +98,38 @@ namespace CALBEREL.Atlas.VDir.Endpoint
     [DataContract]
     public class VDEndpointSerial
     {
-        [DataMember] public ATGuid Guid { get; set; }
-        [DataMember] public string Name { get; set; }
-        [DataMember] public string Description { get; set; }
-        [DataMember] public string EndpointType { get; set; }
-        [DataMember] public string SerialData { get; set; }
-        [DataMember] public StringCollection ConfigStringCollection { get; set; }
-        [DataMember] public ATGuid DialParamGuid { get; set; }
-        [DataMember] public VDPhoneNumberFormat PhoneNumberFormat { get; set; }
-        [DataMember] public bool Autostart { get; set; }
-        [DataMember] public int SizeLimit { get; set; }
-        [DataMember] public Dictionary<string, VDMapping> Mapping { get; set; } = new Dictionary<string, VDMapping>();
+        [DataMember]
+        public ATGuid Guid { get; set; }
+
+        [DataMember]
+        public string Name { get; set; }
+
+        [DataMember]
+        public string Description { get; set; }
+
+        [DataMember]
+        public string EndpointType { get; set; }
+
+        [DataMember]
+        public string SerialData { get; set; }
+
+        [DataMember]
+        public StringCollection ConfigStringCollection { get; set; }
+
+        [DataMember]
+        public ATGuid DialParamGuid { get; set; }
+
+        [DataMember]
+        public VDPhoneNumberFormat PhoneNumberFormat { get; set; }
+
+        [DataMember]
+        public bool Autostart { get; set; }
+
+        [DataMember]
+        public int SizeLimit { get; set; }
+
+        [DataMember]
+        public Dictionary<string, VDMapping> Mapping { get; set; } = new Dictionary<string, VDMapping>();
     }
 
     public class VDEndpointDescription

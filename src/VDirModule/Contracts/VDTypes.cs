@@ -386,12 +386,35 @@ namespace CALBEREL.Atlas.VDir
 
     public static class VDirSrvResX
     {
-        public static string Ids_ModuleDisplayName { get { return "XPhone Connect Directory"; } }
-        public static string Ids_defaultCommanderEndpointName { get { return "Commander"; } }
-        public static string Ids_DefaultLyncEndpointName { get { return "Lync"; } }
-        public static string Ids_DefaultXPSUserAdapterName { get { return "XPhone Server Users"; } }
-        public static string Ids_DefaultXPSEndpointName { get { return "XPhone Server"; } }
-        public static string Ids_VDEngineCouldNotBeLoaded { get { return "The VDir engine could not be loaded."; } }
+        public static string Ids_ModuleDisplayName
+        {
+            get { return "XPhone Connect Directory"; }
+        }
+
+        public static string Ids_defaultCommanderEndpointName
+        {
+            get { return "Commander"; }
+        }
+
+        public static string Ids_DefaultLyncEndpointName
+        {
+            get { return "Lync"; }
+        }
+
+        public static string Ids_DefaultXPSUserAdapterName
+        {
+            get { return "XPhone Server Users"; }
+        }
+
+        public static string Ids_DefaultXPSEndpointName
+        {
+            get { return "XPhone Server"; }
+        }
+
+        public static string Ids_VDEngineCouldNotBeLoaded
+        {
+            get { return "The VDir engine could not be loaded."; }
+        }
 
         public static string Ids_VDRootCouldNotBeCreated(string a_error)
         {
@@ -411,7 +434,10 @@ namespace CALBEREL.Atlas.VDir
 
     public static class VDirCltResX
     {
-        public static string Ids_VDEndpointDescriptionCbyXName { get { return "CbyX"; } }
+        public static string Ids_VDEndpointDescriptionCbyXName
+        {
+            get { return "CbyX"; }
+        }
     }
 
     #endregion
@@ -424,7 +450,6 @@ namespace CALBEREL.Atlas.VDir.Config.M365
     /// </summary>
     public class VDM365AppPermissions
     {
-        public List<string> Permissions { get; } = new List<string>();
     }
 }
 

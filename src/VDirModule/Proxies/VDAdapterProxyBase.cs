@@ -1,4 +1,3 @@
-using CALBEREL.Atlas.VDir.Mapping;
 using CALBEREL.Atlas.VDir.Security;
 
 namespace CALBEREL.Atlas.VDir.Adapter
@@ -76,24 +75,98 @@ namespace CALBEREL.Atlas.VDir.Adapter
 
         #endregion
 
-        #region IVDAdapterAdminConfig
+        #region IVDAdapterAdminConfig Members
 
-        public ATGuid Guid { get { return Admin.Guid; } }
-        public ATGuid VDirGuid { get { return Admin.VDirGuid; } }
-        public VDAdapterConfigState State { get { return Admin.State; } }
-        public string AdapterType { get { return Admin.AdapterType; } }
-        public string Name { get { return Admin.Name; } set { Admin.Name = value; } }
-        public string DisplayName { get { return Admin.DisplayName; } set { Admin.DisplayName = value; } }
-        public string Description { get { return Admin.Description; } set { Admin.Description = value; } }
-        public VDAccessControlList Acl { get { return Admin.Acl; } set { Admin.Acl = value; } }
-        public ATGuid DialParamGuid { get { return Admin.DialParamGuid; } set { Admin.DialParamGuid = value; } }
-        public bool Autostart { get { return Admin.Autostart; } set { Admin.Autostart = value; } }
-        public VDAdapterCache Cache { get { return Admin.Cache; } set { Admin.Cache = value; } }
-        public string Classification { get { return Admin.Classification; } set { Admin.Classification = value; } }
-        public int Priority { get { return Admin.Priority; } set { Admin.Priority = value; } }
-        public bool UseFuzzySearch { get { return Admin.UseFuzzySearch; } set { Admin.UseFuzzySearch = value; } }
-        public string DbApplicaton { get { return Admin.DbApplicaton; } set { Admin.DbApplicaton = value; } }
-        public int GetConfigHashCode() { return Admin.GetConfigHashCode(); }
+        public ATGuid Guid
+        {
+            get { return Admin.Guid; }
+        }
+
+        public ATGuid VDirGuid
+        {
+            get { return Admin.VDirGuid; }
+        }
+
+        public VDAdapterConfigState State
+        {
+            get { return Admin.State; }
+        }
+
+        public string AdapterType
+        {
+            get { return Admin.AdapterType; }
+        }
+
+        public string Name
+        {
+            get { return Admin.Name; }
+            set { Admin.Name = value; }
+        }
+
+        public string DisplayName
+        {
+            get { return Admin.DisplayName; }
+            set { Admin.DisplayName = value; }
+        }
+
+        public string Description
+        {
+            get { return Admin.Description; }
+            set { Admin.Description = value; }
+        }
+
+        public VDAccessControlList Acl
+        {
+            get { return Admin.Acl; }
+            set { Admin.Acl = value; }
+        }
+
+        public ATGuid DialParamGuid
+        {
+            get { return Admin.DialParamGuid; }
+            set { Admin.DialParamGuid = value; }
+        }
+
+        public bool Autostart
+        {
+            get { return Admin.Autostart; }
+            set { Admin.Autostart = value; }
+        }
+
+        public VDAdapterCache Cache
+        {
+            get { return Admin.Cache; }
+            set { Admin.Cache = value; }
+        }
+
+        public string Classification
+        {
+            get { return Admin.Classification; }
+            set { Admin.Classification = value; }
+        }
+
+        public int Priority
+        {
+            get { return Admin.Priority; }
+            set { Admin.Priority = value; }
+        }
+
+        public bool UseFuzzySearch
+        {
+            get { return Admin.UseFuzzySearch; }
+            set { Admin.UseFuzzySearch = value; }
+        }
+
+        public string DbApplicaton
+        {
+            get { return Admin.DbApplicaton; }
+            set { Admin.DbApplicaton = value; }
+        }
+
+        public int GetConfigHashCode()
+        {
+            return Admin.GetConfigHashCode();
+        }
 
         #endregion
     }
@@ -115,19 +188,70 @@ namespace CALBEREL.Atlas.VDir.Adapter
             get { return (IVDAdapterAdmin)m_adapter; }
         }
 
-        public ATGuid Guid { get { return Admin.Guid; } }
-        public ATGuid VDirGuid { get { return Admin.VDirGuid; } }
-        public string GetProxyType() { return Admin.GetProxyType(); }
-        public string GetAdapterType() { return Admin.GetAdapterType(); }
-        public VDAdapterState State { get { return Admin.State; } }
-        public VDAdapterConfigErrorFlags ConfigErrorFlags { get { return Admin.ConfigErrorFlags; } }
-        public string Name { get { return Admin.Name; } }
-        public string DisplayName { get { return Admin.DisplayName; } }
-        public string GetLastError() { return Admin.GetLastError(); }
-        public void ResetLastError() { Admin.ResetLastError(); }
-        public string GetAdapterConfigXml() { return Admin.GetAdapterConfigXml(); }
-        public VDSearchStatistic GetSearchStatistic() { return Admin.GetSearchStatistic(); }
-        public VDIndexInfo GetIndexInfo() { return Admin.GetIndexInfo(); }
+        public ATGuid Guid
+        {
+            get { return Admin.Guid; }
+        }
+
+        public ATGuid VDirGuid
+        {
+            get { return Admin.VDirGuid; }
+        }
+
+        public string GetProxyType()
+        {
+            return Admin.GetProxyType();
+        }
+
+        public string GetAdapterType()
+        {
+            return Admin.GetAdapterType();
+        }
+
+        public VDAdapterState State
+        {
+            get { return Admin.State; }
+        }
+
+        public VDAdapterConfigErrorFlags ConfigErrorFlags
+        {
+            get { return Admin.ConfigErrorFlags; }
+        }
+
+        public string Name
+        {
+            get { return Admin.Name; }
+        }
+
+        public string DisplayName
+        {
+            get { return Admin.DisplayName; }
+        }
+
+        public string GetLastError()
+        {
+            return Admin.GetLastError();
+        }
+
+        public void ResetLastError()
+        {
+            Admin.ResetLastError();
+        }
+
+        public string GetAdapterConfigXml()
+        {
+            return Admin.GetAdapterConfigXml();
+        }
+
+        public VDSearchStatistic GetSearchStatistic()
+        {
+            return Admin.GetSearchStatistic();
+        }
+
+        public VDIndexInfo GetIndexInfo()
+        {
+            return Admin.GetIndexInfo();
+        }
 
         /// <summary>
         /// The adapter's configuration in a proxy that also holds the adapter, so that saving it modifies the adapter.

@@ -1,5 +1,3 @@
-using CALBEREL.Atlas.VDir.Mapping;
-
 namespace CALBEREL.Atlas.VDir.Endpoint
 {
     /// <summary>
@@ -53,19 +51,68 @@ namespace CALBEREL.Atlas.VDir.Endpoint
 
         #endregion
 
-        #region IVDEndpointAdminConfig
+        #region IVDEndpointAdminConfig Members
 
-        public ATGuid Guid { get { return Admin.Guid; } }
-        public ATGuid VDirGuid { get { return Admin.VDirGuid; } }
-        public VDEndpointConfigState State { get { return Admin.State; } }
-        public string EndpointType { get { return Admin.EndpointType; } }
-        public string Name { get { return Admin.Name; } set { Admin.Name = value; } }
-        public string Description { get { return Admin.Description; } set { Admin.Description = value; } }
-        public ATGuid DialParamGuid { get { return Admin.DialParamGuid; } set { Admin.DialParamGuid = value; } }
-        public VDPhoneNumberFormat PhoneNumberFormat { get { return Admin.PhoneNumberFormat; } set { Admin.PhoneNumberFormat = value; } }
-        public bool Autostart { get { return Admin.Autostart; } set { Admin.Autostart = value; } }
-        public int SizeLimit { get { return Admin.SizeLimit; } set { Admin.SizeLimit = value; } }
-        public int GetConfigHashCode() { return Admin.GetConfigHashCode(); }
+        public ATGuid Guid
+        {
+            get { return Admin.Guid; }
+        }
+
+        public ATGuid VDirGuid
+        {
+            get { return Admin.VDirGuid; }
+        }
+
+        public VDEndpointConfigState State
+        {
+            get { return Admin.State; }
+        }
+
+        public string EndpointType
+        {
+            get { return Admin.EndpointType; }
+        }
+
+        public string Name
+        {
+            get { return Admin.Name; }
+            set { Admin.Name = value; }
+        }
+
+        public string Description
+        {
+            get { return Admin.Description; }
+            set { Admin.Description = value; }
+        }
+
+        public ATGuid DialParamGuid
+        {
+            get { return Admin.DialParamGuid; }
+            set { Admin.DialParamGuid = value; }
+        }
+
+        public VDPhoneNumberFormat PhoneNumberFormat
+        {
+            get { return Admin.PhoneNumberFormat; }
+            set { Admin.PhoneNumberFormat = value; }
+        }
+
+        public bool Autostart
+        {
+            get { return Admin.Autostart; }
+            set { Admin.Autostart = value; }
+        }
+
+        public int SizeLimit
+        {
+            get { return Admin.SizeLimit; }
+            set { Admin.SizeLimit = value; }
+        }
+
+        public int GetConfigHashCode()
+        {
+            return Admin.GetConfigHashCode();
+        }
 
         #endregion
     }
@@ -87,17 +134,60 @@ namespace CALBEREL.Atlas.VDir.Endpoint
             get { return (IVDEndpointAdmin)m_endpoint; }
         }
 
-        public ATGuid Guid { get { return Admin.Guid; } }
-        public ATGuid VDirGuid { get { return Admin.VDirGuid; } }
-        public string GetProxyType() { return Admin.GetProxyType(); }
-        public string GetEndpointType() { return Admin.GetEndpointType(); }
-        public VDEndpointState State { get { return Admin.State; } }
-        public VDEndpointConfigErrorFlags ConfigErrorFlags { get { return Admin.ConfigErrorFlags; } }
-        public string Name { get { return Admin.Name; } }
-        public string GetLastError() { return Admin.GetLastError(); }
-        public void ResetLastError() { Admin.ResetLastError(); }
-        public string GetEndpointConfigXml() { return Admin.GetEndpointConfigXml(); }
-        public VDSearchStatistic GetSearchStatistic() { return Admin.GetSearchStatistic(); }
+        public ATGuid Guid
+        {
+            get { return Admin.Guid; }
+        }
+
+        public ATGuid VDirGuid
+        {
+            get { return Admin.VDirGuid; }
+        }
+
+        public string GetProxyType()
+        {
+            return Admin.GetProxyType();
+        }
+
+        public string GetEndpointType()
+        {
+            return Admin.GetEndpointType();
+        }
+
+        public VDEndpointState State
+        {
+            get { return Admin.State; }
+        }
+
+        public VDEndpointConfigErrorFlags ConfigErrorFlags
+        {
+            get { return Admin.ConfigErrorFlags; }
+        }
+
+        public string Name
+        {
+            get { return Admin.Name; }
+        }
+
+        public string GetLastError()
+        {
+            return Admin.GetLastError();
+        }
+
+        public void ResetLastError()
+        {
+            Admin.ResetLastError();
+        }
+
+        public string GetEndpointConfigXml()
+        {
+            return Admin.GetEndpointConfigXml();
+        }
+
+        public VDSearchStatistic GetSearchStatistic()
+        {
+            return Admin.GetSearchStatistic();
+        }
 
         /// <summary>
         /// The endpoint's configuration in a proxy that also holds the endpoint, so that saving it modifies the endpoint.
