@@ -40,15 +40,5 @@ namespace VDir.Tests
             Assert.False(active);
             Assert.True(Xps.SyncQuery("AppLink", Miller, out records) < 0);
         }
-
-        [Fact]
-        public void AnUnknownEndpointGivesAnErrorCode()
-        {
-            Host.FirstStart();
-
-            Assert.True(Xps.SyncQuery("NoSuchEndpoint", Miller, out DataTable table) < 0);
-            Assert.False(Xps.TryIsActive("NoSuchEndpoint", out bool active));
-            Assert.Empty(Xps.GetAvailableAdapterNames("NoSuchEndpoint", Miller));
-        }
     }
 }

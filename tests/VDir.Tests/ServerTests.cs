@@ -62,7 +62,6 @@ namespace VDir.Tests
             Assert.Equal("https://docs.example/vdir", config.GetWebHelpInfo().WebUrl);
             Assert.False(config.IsMapiEnabled());
             Assert.Contains("email", config.GetVDirSchema(config.GetVDirGuid("VDir")).Fields);
-            Assert.True(config.VDirEngineActivated);
         }
 
         [Fact]

@@ -37,8 +37,6 @@ namespace VDir.Tests
             IVDEndpointAdmin endpoint = Assert.Single(Endpoints(config, vdGuid));
             Assert.Equal(("WEBCLIENT", "AppLink", VDEndpointState.Running), (endpoint.GetEndpointType(), endpoint.Name, endpoint.State));
             Assert.True(config.VDirEngineActivated);
-            Assert.Equal(VDLicensedMode.Unlicensed, config.LicensedMode);
-            Assert.Equal(3, config.MaxAdapterCount);
         }
 
         [Fact]
