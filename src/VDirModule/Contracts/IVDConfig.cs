@@ -51,7 +51,6 @@ namespace CALBEREL.Atlas.VDir
         bool MayModifyVDir { get; }
         bool MayDeleteVDir { get; }
 
-
         ATGuid CreateAdapter(ATGuid a_vdGuid, string a_type);
         void SaveAdapter(ATGuid a_vdGuid, ATGuid a_adapterGuid);
         void RemoveAdapter(ATGuid a_vdGuid, ATGuid adapterGuid);
@@ -67,7 +66,6 @@ namespace CALBEREL.Atlas.VDir
         void DeactivateAdapter(ATGuid a_vdGuid, ATGuid a_adapterGuid);
         ATGuid ImportAdapterConfig(ATGuid a_vdGuid, string a_configXml);
         void UpdateAdapterIndex(ATGuid a_vdGuid, ATGuid a_adapterGuid);
-
 
         ATGuid CreateEndpoint(ATGuid a_vdGuid, string a_type);
         void SaveEndpoint(ATGuid a_vdGuid, ATGuid a_endpointGuid);
