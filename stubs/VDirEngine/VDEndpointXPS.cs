@@ -26,11 +26,6 @@ namespace CALBEREL.Atlas.VDir.Engine
             return VDEngine.Instance.VDirs.SelectMany(v => v.Endpoints.Values).FirstOrDefault(e => string.Equals(e.Name, a_endpointName, StringComparison.OrdinalIgnoreCase));
         }
 
-        internal static IEnumerable<VDEngineAdapter> RunningAdapters(ATGuid a_vdGuid)
-        {
-            return VDEngine.Instance.VDirs.Where(v => v.Serial.Guid == a_vdGuid).SelectMany(v => v.Adapters.Values).Where(a => a.State == VDAdapterState.Running);
-        }
-
         public int SyncQuery(string a_endpointName, ATQuery a_query, out List<VDRecord> a_results)
         {
             return Query(FindEndpoint(a_endpointName), a_query, out a_results);
@@ -49,7 +44,7 @@ namespace CALBEREL.Atlas.VDir.Engine
             }
             string text = a_query == null ? null : a_query.SearchText;
             var endpointTransferer = new VDTransferer(a_endpoint.Serial.Mapping[VDEngineData.MappingKey]);
-            foreach (VDEngineAdapter adapter in RunningAdapters(a_endpoint.VDirGuid))
+            foreach (VDEngineAdapter adapter in VDEngine.Instance.RunningAdapters(a_endpoint.VDirGuid))
             {
                 adapter.Statistic.SearchCount++;
                 foreach (VDRecord vdirRecord in adapter.GetVDirRecords())
@@ -97,7 +92,7 @@ namespace CALBEREL.Atlas.VDir.Engine
         public ArrayList GetAvailableAdapterNames(string a_endpointName, ATQuery a_query)
         {
             VDEngineEndpoint endpoint = FindEndpoint(a_endpointName);
-            return new ArrayList(endpoint == null ? new List<string>() : RunningAdapters(endpoint.VDirGuid).Select(a => a.Name).ToList());
+            return new ArrayList(endpoint == null ? new List<string>() : VDEngine.Instance.RunningAdapters(endpoint.VDirGuid).Select(a => a.Name).ToList());
         }
 
         public SortedList<string, Tuple<string, string>> GetAvailableAdapterInfos(string a_endpointName, ATQuery a_query)
@@ -106,7 +101,7 @@ namespace CALBEREL.Atlas.VDir.Engine
             VDEngineEndpoint endpoint = FindEndpoint(a_endpointName);
             if (endpoint != null)
             {
-                foreach (VDEngineAdapter adapter in RunningAdapters(endpoint.VDirGuid))
+                foreach (VDEngineAdapter adapter in VDEngine.Instance.RunningAdapters(endpoint.VDirGuid))
                 {
                     result.Add(adapter.Name, Tuple.Create(adapter.DisplayName, adapter.GetAdapterType()));
                 }

@@ -103,6 +103,12 @@ namespace CALBEREL.Atlas.VDir.Engine
 
         #endregion
 
+        /// <summary>The running adapters of a VDir: they deliver its records.</summary>
+        internal IEnumerable<VDEngineAdapter> RunningAdapters(ATGuid a_vdGuid)
+        {
+            return VDirs.Where(v => v.Serial.Guid == a_vdGuid).SelectMany(v => v.Adapters.Values).Where(a => a.State == VDAdapterState.Running);
+        }
+
         /// <summary>The records an adapter serves: the sample file for SAMPLEDATA, none for the others.</summary>
         public static IEnumerable<VDRecord> GetRecords(VDAdapterSerial a_adapter)
         {

@@ -391,7 +391,7 @@ namespace CALBEREL.Atlas.VDir.Engine
 
         protected override IEnumerable<VDRecord> SourceData
         {
-            get { return VDEndpointXPS.RunningAdapters(VDirGuid).SelectMany(a => a.GetVDirRecords()); }
+            get { return Engine.RunningAdapters(VDirGuid).SelectMany(a => a.GetVDirRecords()); }
         }
 
         public override VDMapping GetDefaultMapping(string a_mappingKey)
