@@ -67,9 +67,16 @@ namespace CALBEREL.Atlas.VDir
 				m_directories.Clear();
 				foreach (var obj in ATDirectoryServices.GetChildObjects(a_guid, new string[] {}, new[] { "calberelAtlasVDirDirectory" }, false))
 				{
-					var dbo = new DBDirectory(obj.ObjectGuid);
-					dbo.Read(obj.ObjectGuid);
-					m_directories.Add(dbo.Guid, dbo);
+					try
+					{
+						var dbo = new DBDirectory(obj.ObjectGuid);
+						dbo.Read(obj.ObjectGuid);
+						m_directories.Add(dbo.Guid, dbo);
+					}
+					catch (Exception ex)
+					{
+						Log.Common.LOG_ERROR("CALBEREL.Atlas.VDir.DBDirectoryRoot.Read", ex);
+					}
 				}
 			}
 			catch (Exception ex)
