@@ -609,13 +609,13 @@ namespace CALBEREL.Atlas.VDir
 
         private void UpdateAdapterConfigToV2(ATGuid a_vdirGuid, VDAdapterSerial a_adapter)
         {
-            if (a_adapter.Mapping == null || a_adapter.Mapping.Count == 0)
+            if (a_adapter.Mapping == null || a_adapter.Mapping.Values.All(mapping => mapping.Version >= 2))
                 return;
 
             foreach (VDMapping currentMapping in a_adapter.Mapping.Values)
             {
                 if (currentMapping.Version >= 2)
-                    return;
+                    continue;
                 IVDAdapterConfig adapterConfig = EngineServices.CreateAdapterConfig(a_vdirGuid, a_adapter.AdapterType);
                 VDAdapterSerial serial = adapterConfig.GetConfiguration();
                 a_adapter.Classification = serial.Classification;
@@ -640,7 +640,7 @@ namespace CALBEREL.Atlas.VDir
             {
                 VDMapping currentMapping = configuration.GetCurrentMapping(mappingKey);
                 if (currentMapping.Version >= 2)
-                    return;
+                    continue;
 
                 IVDAdapterConfig adapterConfig = EngineServices.CreateAdapterConfig(a_vdirGuid, config.AdapterType);
                 VDAdapterSerial serial = adapterConfig.GetConfiguration();
@@ -723,13 +723,13 @@ namespace CALBEREL.Atlas.VDir
 
         private void UpdateEndpointConfigToV2(ATGuid a_vdirGuid, VDEndpointSerial a_endpoint)
         {
-            if (a_endpoint.Mapping == null || a_endpoint.Mapping.Count == 0)
+            if (a_endpoint.Mapping == null || a_endpoint.Mapping.Values.All(mapping => mapping.Version >= 2))
                 return;
 
             foreach (VDMapping currentMapping in a_endpoint.Mapping.Values)
             {
                 if (currentMapping.Version >= 2)
-                    return;
+                    continue;
                 IVDEndpointConfig endpointConfig = EngineServices.CreateEndpointConfig(a_vdirGuid, a_endpoint.EndpointType);
                 UpdateEndpointMappingToV2(currentMapping, endpointConfig);
                 ((IVDEndpointAdminConfig)endpointConfig).Dispose();
@@ -750,7 +750,7 @@ namespace CALBEREL.Atlas.VDir
             {
                 VDMapping currentMapping = configuration.GetCurrentMapping(mappingKey);
                 if (currentMapping.Version >= 2)
-                    return;
+                    continue;
                 IVDEndpointConfig endpointConfig = EngineServices.CreateEndpointConfig(a_vdirGuid, config.EndpointType);
                 UpdateEndpointMappingToV2(currentMapping, endpointConfig);
                 ((IVDEndpointAdminConfig)endpointConfig).Dispose();
