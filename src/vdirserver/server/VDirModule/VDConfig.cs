@@ -115,8 +115,15 @@ namespace CALBEREL.Atlas.VDir
 
             //
             // Report VDir Version and Edition to the WebService.
+            // A failed report is logged by ReportVDirInfo and does not stop the initialization.
             //
-            ReportVDirInfo();
+            try
+            {
+                ReportVDirInfo();
+            }
+            catch (VDGeneralException)
+            {
+            }
         }
 
         /// <summary>
