@@ -231,7 +231,7 @@ namespace CALBEREL.Atlas.VDir
 			m_rwLock.AcquireReaderLock(DefaultLockTimeout);
 			try
 			{
-				return ((DBDirectory)m_root.GetDirectory(a_vdGuid)).GetAdapters();
+				return m_root.GetDirectory(a_vdGuid).GetAdapters();
 			}
 			finally
 			{
@@ -252,7 +252,7 @@ namespace CALBEREL.Atlas.VDir
 			m_rwLock.AcquireReaderLock(DefaultLockTimeout);
 			try
 			{
-				return ((DBDirectory)m_root.GetDirectory(a_vdGuid)).GetAdapter(a_adapterGuid);
+				return m_root.GetDirectory(a_vdGuid).GetAdapter(a_adapterGuid);
 			}
 			finally
 			{
@@ -273,7 +273,7 @@ namespace CALBEREL.Atlas.VDir
 			m_rwLock.AcquireWriterLock(DefaultLockTimeout);
 			try
 			{
-				((DBDirectory)m_root.GetDirectory(a_vdGuid)).AddAdapter(a_adapterSerial);
+				m_root.GetDirectory(a_vdGuid).AddAdapter(a_adapterSerial);
 			}
 			finally
 			{
@@ -294,7 +294,7 @@ namespace CALBEREL.Atlas.VDir
 			m_rwLock.AcquireWriterLock(DefaultLockTimeout);
 			try
 			{
-				((DBDirectory)m_root.GetDirectory(a_vdGuid)).ModifyAdapter(a_adapterSerial);
+				m_root.GetDirectory(a_vdGuid).ModifyAdapter(a_adapterSerial);
 			}
 			finally
 			{
@@ -316,7 +316,7 @@ namespace CALBEREL.Atlas.VDir
 			m_rwLock.AcquireWriterLock(DefaultLockTimeout);
 			try
 			{
-				((DBDirectory)m_root.GetDirectory(a_vdGuid)).RemoveAdapter(a_adapterGuid);
+				m_root.GetDirectory(a_vdGuid).RemoveAdapter(a_adapterGuid);
 			}
 			finally
 			{
@@ -340,7 +340,7 @@ namespace CALBEREL.Atlas.VDir
 			m_rwLock.AcquireReaderLock(DefaultLockTimeout);
 			try
 			{
-				return ((DBDirectory)m_root.GetDirectory(a_vdGuid)).GetEndpoints();
+				return m_root.GetDirectory(a_vdGuid).GetEndpoints();
 			}
 			finally
 			{
@@ -361,7 +361,7 @@ namespace CALBEREL.Atlas.VDir
 			m_rwLock.AcquireReaderLock(DefaultLockTimeout);
 			try
 			{
-				return ((DBDirectory)m_root.GetDirectory(a_vdGuid)).GetEndpoint(a_endpointGuid);
+				return m_root.GetDirectory(a_vdGuid).GetEndpoint(a_endpointGuid);
 			}
 			finally
 			{
@@ -382,7 +382,7 @@ namespace CALBEREL.Atlas.VDir
 			m_rwLock.AcquireWriterLock(DefaultLockTimeout);
 			try
 			{
-				((DBDirectory)m_root.GetDirectory(a_vdGuid)).AddEndpoint(a_endpointSerial);
+				m_root.GetDirectory(a_vdGuid).AddEndpoint(a_endpointSerial);
 			}
 			finally
 			{
@@ -403,7 +403,7 @@ namespace CALBEREL.Atlas.VDir
 			m_rwLock.AcquireWriterLock(DefaultLockTimeout);
 			try
 			{
-				((DBDirectory)m_root.GetDirectory(a_vdGuid)).ModifyEndpoint(a_endpointSerial);
+				m_root.GetDirectory(a_vdGuid).ModifyEndpoint(a_endpointSerial);
 			}
 			finally
 			{
@@ -425,7 +425,7 @@ namespace CALBEREL.Atlas.VDir
 			m_rwLock.AcquireWriterLock(DefaultLockTimeout);
 			try
 			{
-				((DBDirectory)m_root.GetDirectory(a_vdGuid)).RemoveEndpoint(a_endpointGuid);
+				m_root.GetDirectory(a_vdGuid).RemoveEndpoint(a_endpointGuid);
 			}
 			finally
 			{
