@@ -1924,9 +1924,9 @@ namespace CALBEREL.Atlas.VDir
             {
                 ATGuidCollection endpointGuids = new ATGuidCollection();
 
-                foreach (VDEndpointSerial adapter in m_dbServices.GetEndpoints(a_vdGuid))
+                foreach (VDEndpointSerial endpoint in m_dbServices.GetEndpoints(a_vdGuid))
                 {
-                    endpointGuids.Add(adapter.Guid);
+                    endpointGuids.Add(endpoint.Guid);
                 }
 
                 return endpointGuids;

@@ -44,7 +44,7 @@ namespace CALBEREL.Atlas.VDir
                         return _proxyFactory;
                     }
 
-                    var assemblyName = GetAssembyName();
+                    var assemblyName = GetAssemblyName();
                     _proxyFactory = (IVDProxyFactory)Activator.CreateInstance(assemblyName, TypeNameProxyFactory).Unwrap();                    
                     return _proxyFactory;
                 }
@@ -67,7 +67,7 @@ namespace CALBEREL.Atlas.VDir
                         return _registerObjectService;
                     }
 
-                    var assemblyName = GetAssembyName();
+                    var assemblyName = GetAssemblyName();
                     _registerObjectService = (IVDRegisterObjectService)Activator.CreateInstance(assemblyName, TypeNameRegisterObjectService).Unwrap();
                     return _registerObjectService;
                 }
@@ -79,7 +79,7 @@ namespace CALBEREL.Atlas.VDir
             }
         }
 
-        private static string GetAssembyName()
+        private static string GetAssemblyName()
         {
             if (ATProcessInfo.IsInServerProcess)
                 return AssemblyNameInModeServer;
@@ -97,7 +97,7 @@ namespace CALBEREL.Atlas.VDir
                         return _endpointServices;
                     }
 
-                    var assemblyName = GetAssembyName();
+                    var assemblyName = GetAssemblyName();
                     _endpointServices = (IVDEndpointServices)Activator.CreateInstance(assemblyName, TypeNameEndpointServices).Unwrap();
                     return _endpointServices;
                 }
@@ -120,7 +120,7 @@ namespace CALBEREL.Atlas.VDir
                         return _adapterServices;
                     }
 
-                    var assemblyName = GetAssembyName();
+                    var assemblyName = GetAssemblyName();
                     _adapterServices = (IVDAdapterServices)Activator.CreateInstance(assemblyName, TypeNameAdapterServices).Unwrap();
                     return _adapterServices;
                 }

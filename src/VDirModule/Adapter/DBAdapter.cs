@@ -213,8 +213,8 @@ namespace CALBEREL.Atlas.VDir.Adapter
 
             foreach (string serializedMapping in m_serializedMappings)
             {
-                Mapping.VDMapping m_mapping = (Mapping.VDMapping)VDMappingSerialisationServices.FromBinaryString(serializedMapping, new Serialization.StreamingContext(Serialization.StreamingContextStates.Persistence));
-                adapterSerial.Mapping.Add(m_mapping.Name, m_mapping);
+                Mapping.VDMapping mapping = (Mapping.VDMapping)VDMappingSerialisationServices.FromBinaryString(serializedMapping, new Serialization.StreamingContext(Serialization.StreamingContextStates.Persistence));
+                adapterSerial.Mapping.Add(mapping.Name, mapping);
             }
 
             return adapterSerial;

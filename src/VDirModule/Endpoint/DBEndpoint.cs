@@ -144,8 +144,8 @@ namespace CALBEREL.Atlas.VDir.Endpoint
             endpointSerial.SizeLimit = m_sizeLimit;
             foreach (string serializedMapping in m_serializedMappings)
             {
-                Mapping.VDMapping m_mapping = (Mapping.VDMapping)VDMappingSerialisationServices.FromBinaryString(serializedMapping, new Serialization.StreamingContext(Serialization.StreamingContextStates.Persistence));
-                endpointSerial.Mapping.Add(m_mapping.Name, m_mapping);
+                Mapping.VDMapping mapping = (Mapping.VDMapping)VDMappingSerialisationServices.FromBinaryString(serializedMapping, new Serialization.StreamingContext(Serialization.StreamingContextStates.Persistence));
+                endpointSerial.Mapping.Add(mapping.Name, mapping);
             }
 
             return endpointSerial;
