@@ -12,17 +12,17 @@ using CALBEREL.Atlas.VDir.Adapter;
 
 namespace CALBEREL.Atlas.VDir
 {
-    [ATDirectoryClassAttribute("calberelAtlasVDirDirectory")]
+    [ATDirectoryClassAttribute(DBDefines.VDIR_OBJECT_CLASS)]
     internal class DBDirectory : ATDirectoryClass
     {
         #region DIRECTORY
 
         #region MEMBERS
 
-        [ATDirectoryClassMemberAttribute("calberelAtlasVDirDirectory_name")]
+        [ATDirectoryClassMemberAttribute(DBDefines.VDIR_NAME)]
         private string m_name;
 
-        [ATDirectoryClassMemberAttribute("calberelAtlasVDirDirectory_config")]
+        [ATDirectoryClassMemberAttribute(DBDefines.VDIR_CONFIG)]
         private StringCollection m_config = new StringCollection();
 
         private Dictionary<ATGuid, DBEndpoint> m_endpoints = new Dictionary<ATGuid,DBEndpoint>();
@@ -69,7 +69,7 @@ namespace CALBEREL.Atlas.VDir
 
         public void Save(ATGuid a_parentGuid)
         {
-            StringBuilder dn = new StringBuilder("cn=Directory");
+            StringBuilder dn = new StringBuilder(DBDefines.VDIR_RDN);
             dn.Append("-");
             dn.Append(this.ObjectGuid.ToString());
 
@@ -87,7 +87,7 @@ namespace CALBEREL.Atlas.VDir
             base.Read(a_guid);
             
             m_adapters.Clear();
-            foreach (ATDirectoryObject objAdapter in ATDirectoryServices.GetChildObjects(a_guid, new string[] { }, new string[] { "calberelAtlasVDirAdapter" }, false))
+            foreach (ATDirectoryObject objAdapter in ATDirectoryServices.GetChildObjects(a_guid, new string[] { }, new string[] { DBDefines.ADAPTER_OBJECT_CLASS }, false))
             {
                 DBAdapter adapter = new DBAdapter(objAdapter.ObjectGuid);
                 adapter.Read(objAdapter.ObjectGuid);
@@ -95,7 +95,7 @@ namespace CALBEREL.Atlas.VDir
             }
 
             m_endpoints.Clear();
-            foreach (ATDirectoryObject objEndpoint in ATDirectoryServices.GetChildObjects(a_guid, new string[] { }, new string[] { "calberelAtlasVDirEndpoint" }, false))
+            foreach (ATDirectoryObject objEndpoint in ATDirectoryServices.GetChildObjects(a_guid, new string[] { }, new string[] { DBDefines.ENDPOINT_OBJECT_CLASS }, false))
             {
                 DBEndpoint endpoint = new DBEndpoint(objEndpoint.ObjectGuid);
                 endpoint.Read(objEndpoint.ObjectGuid);

@@ -11,7 +11,7 @@ namespace CALBEREL.Atlas.VDir
 	/// Directories.
 	/// </summary>
 	/// <since>3.1.0</since>
-	[ATDirectoryClass("calberelAtlasVDirRoot")]
+	[ATDirectoryClass(DBDefines.ROOT_OBJECT_CLASS)]
 	internal class DBDirectoryRoot : ATDirectoryClass
 	{
 		#region member variables
@@ -45,7 +45,7 @@ namespace CALBEREL.Atlas.VDir
 				// get installation context for root
 				try
 				{
-					Insert("cn=VDir", new ATGuid("00000000-0000-0000-0000-000000000202"));
+					Insert(DBDefines.ROOT_RDN, new ATGuid("00000000-0000-0000-0000-000000000202"));
 				}
 				catch (Exception e)
 				{
@@ -65,7 +65,7 @@ namespace CALBEREL.Atlas.VDir
 			try
 			{
 				m_directories.Clear();
-				foreach (var obj in ATDirectoryServices.GetChildObjects(a_guid, new string[] {}, new[] { "calberelAtlasVDirDirectory" }, false))
+				foreach (var obj in ATDirectoryServices.GetChildObjects(a_guid, new string[] {}, new[] { DBDefines.VDIR_OBJECT_CLASS }, false))
 				{
 					try
 					{

@@ -10,7 +10,7 @@ using System.Collections.Generic;
 namespace CALBEREL.Atlas.VDir.Adapter
 {
 
-    [Directory.ATDirectoryClassAttribute("calberelAtlasVDirAdapter")]
+    [Directory.ATDirectoryClassAttribute(DBDefines.ADAPTER_OBJECT_CLASS)]
     class DBAdapter : Directory.ATDirectoryClass
     {
         // ctor
@@ -151,7 +151,7 @@ namespace CALBEREL.Atlas.VDir.Adapter
         }
         public void Save(ATGuid a_parentGuid)
         {
-            System.Text.StringBuilder rdn = new System.Text.StringBuilder("cn=Adapter");
+            System.Text.StringBuilder rdn = new System.Text.StringBuilder(DBDefines.ADAPTER_RDN);
             rdn.Append("-");
             rdn.Append(ObjectGuid.ToString());
 
@@ -161,33 +161,33 @@ namespace CALBEREL.Atlas.VDir.Adapter
         #endregion
 
         #region Compatibility
-        [Directory.ATDirectoryClassMember("calberelAtlasVDirAdapter_name")]
+        [Directory.ATDirectoryClassMember(DBDefines.ADAPTER_NAME)]
         private string m_name;
-        [Directory.ATDirectoryClassMember("calberelAtlasVDirAdapter_displayname")]
+        [Directory.ATDirectoryClassMember(DBDefines.ADAPTER_DISPLAYNAME)]
         private string m_displayName;
-        [Directory.ATDirectoryClassMember("calberelAtlasVDirAdapter_description")]
+        [Directory.ATDirectoryClassMember(DBDefines.ADAPTER_DESCRIPTION)]
         private string m_adapterDesc;
-        [Directory.ATDirectoryClassMember("calberelAtlasVDirAdapter_type")]
+        [Directory.ATDirectoryClassMember(DBDefines.ADAPTER_TYPE)]
         private string m_adapterType;
-        [Directory.ATDirectoryClassMember("calberelAtlasVDirAdapter_serial", -1)]
+        [Directory.ATDirectoryClassMember(DBDefines.ADAPTER_SERIAL, -1)]
         private string m_serialData;
-        [Directory.ATDirectoryClassMember("calberelAtlasVDirAdapter_config")]
+        [Directory.ATDirectoryClassMember(DBDefines.ADAPTER_CONFIG)]
         private Specialized.StringCollection m_config;
-        [Directory.ATDirectoryClassMember("calberelAtlasVDirAdapter_acl", -1)]
+        [Directory.ATDirectoryClassMember(DBDefines.ADAPTER_ACL, -1)]
         private Security.VDAccessControlList m_acl = Atlas.VDir.Security.VDAccessControlList.EveryoneReadOnly;
-        [Directory.ATDirectoryClassMember("calberelAtlasVDirAdapter_dialparam")]
+        [Directory.ATDirectoryClassMember(DBDefines.ADAPTER_DIALPARAM)]
         private ATGuid m_dialParam = ATGuid.EmptyGuid();
-        [Directory.ATDirectoryClassMember("calberelAtlasVDirAdapter_autostart")]
+        [Directory.ATDirectoryClassMember(DBDefines.ADAPTER_AUTOSTART)]
         private bool m_autostart = true;
-        [Directory.ATDirectoryClassMember("calberelAtlasVDirAdapter_mapping")]
+        [Directory.ATDirectoryClassMember(DBDefines.ADAPTER_MAPPING)]
         private string[] m_serializedMappings = new string[] { };
-        [Directory.ATDirectoryClassMember("calberelAtlasVDirAdapter_cache")]
+        [Directory.ATDirectoryClassMember(DBDefines.ADAPTER_CACHE)]
         private VDAdapterCache m_cache = new VDAdapterCache();
-        [Directory.ATDirectoryClassMember("calberelAtlasVDirAdapter_classification")]
+        [Directory.ATDirectoryClassMember(DBDefines.ADAPTER_CLASSIFICATION)]
         private string m_classification = "common";
-        [Directory.ATDirectoryClassMember("calberelAtlasVDirAdapter_priority")]
+        [Directory.ATDirectoryClassMember(DBDefines.ADAPTER_PRIORITY)]
         private int m_priority = 300;
-        [Directory.ATDirectoryClassMember("calberelAtlasVDirAdapter_usefuzzysearch")]
+        [Directory.ATDirectoryClassMember(DBDefines.ADAPTER_USEFUZZYSEARCH)]
         private bool m_useFuzzySearch = true;
         #endregion
 

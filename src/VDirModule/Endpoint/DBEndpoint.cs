@@ -8,7 +8,7 @@ using System.Collections.Generic;
 
 namespace CALBEREL.Atlas.VDir.Endpoint
 {
-    [Directory.ATDirectoryClassAttribute("calberelAtlasVDirEndpoint")]
+    [Directory.ATDirectoryClassAttribute(DBDefines.ENDPOINT_OBJECT_CLASS)]
     class DBEndpoint : Directory.ATDirectoryClass
     {
         // ctor
@@ -96,7 +96,7 @@ namespace CALBEREL.Atlas.VDir.Endpoint
         }
         public void Save(ATGuid a_parentGuid)
         {
-            System.Text.StringBuilder rdn = new System.Text.StringBuilder("cn=Endpoint");
+            System.Text.StringBuilder rdn = new System.Text.StringBuilder(DBDefines.ENDPOINT_RDN);
             rdn.Append("-");
             rdn.Append(ObjectGuid.ToString());
 
@@ -104,25 +104,25 @@ namespace CALBEREL.Atlas.VDir.Endpoint
         }
 
         #region Compatibility
-        [Directory.ATDirectoryClassMember("calberelAtlasVDirEndpoint_name")]
+        [Directory.ATDirectoryClassMember(DBDefines.ENDPOINT_NAME)]
         private string m_name;
-        [Directory.ATDirectoryClassMember("calberelAtlasVDirEndpoint_description")]
+        [Directory.ATDirectoryClassMember(DBDefines.ENDPOINT_DESCRIPTION)]
         private string m_endpointDesc;
-        [Directory.ATDirectoryClassMember("calberelAtlasVDirEndpoint_type")]
+        [Directory.ATDirectoryClassMember(DBDefines.ENDPOINT_TYPE)]
         private string m_endpointType;
-        [Directory.ATDirectoryClassMember("calberelAtlasVDirEndpoint_serial", -1)]
+        [Directory.ATDirectoryClassMember(DBDefines.ENDPOINT_SERIAL, -1)]
         private string m_serialData;
-        [Directory.ATDirectoryClassMember("calberelAtlasVDirEndpoint_config")]
+        [Directory.ATDirectoryClassMember(DBDefines.ENDPOINT_CONFIG)]
         private Specialized.StringCollection m_config;
-        [Directory.ATDirectoryClassMember("calberelAtlasVDirEndpoint_dialparam")]
+        [Directory.ATDirectoryClassMember(DBDefines.ENDPOINT_DIALPARAM)]
         private ATGuid m_dialParam = ATGuid.EmptyGuid();
-        [Directory.ATDirectoryClassMember("calberelAtlasVDirEndpoint_phoneNumberFormat")]
+        [Directory.ATDirectoryClassMember(DBDefines.ENDPOINT_PHONENUMBERFORMAT)]
         private int m_phoneNumberFormatInt = -1;
-        [Directory.ATDirectoryClassMember("calberelAtlasVDirEndpoint_autostart")]
+        [Directory.ATDirectoryClassMember(DBDefines.ENDPOINT_AUTOSTART)]
         private bool m_autostart = true;
-        [Directory.ATDirectoryClassMember("calberelAtlasVDirEndpoint_mapping")]
+        [Directory.ATDirectoryClassMember(DBDefines.ENDPOINT_MAPPING)]
         private string[] m_serializedMappings = new string[] { };
-        [Directory.ATDirectoryClassMember("calberelAtlasVDirEndpoint_sizelimit")]
+        [Directory.ATDirectoryClassMember(DBDefines.ENDPOINT_SIZE_LIMIT)]
         private int m_sizeLimit = 100;
 
         #endregion
