@@ -73,41 +73,14 @@ namespace CALBEREL.Atlas
     {
         private readonly List<ATGuid> m_guids = new List<ATGuid>();
 
-        public interface IATGuidEnumerator
-        {
-            bool MoveNext();
-            ATGuid Current { get; }
-        }
-
-        private class Enumerator : IATGuidEnumerator
-        {
-            private readonly List<ATGuid> m_guids;
-            private int m_index = -1;
-
-            public Enumerator(List<ATGuid> a_guids)
-            {
-                m_guids = a_guids;
-            }
-
-            public bool MoveNext()
-            {
-                return ++m_index < m_guids.Count;
-            }
-
-            public ATGuid Current
-            {
-                get { return m_guids[m_index]; }
-            }
-        }
-
         public void Add(ATGuid a_guid)
         {
             m_guids.Add(a_guid);
         }
 
-        public IATGuidEnumerator GetEnumerator()
+        public IEnumerator<ATGuid> GetEnumerator()
         {
-            return new Enumerator(m_guids);
+            return m_guids.GetEnumerator();
         }
     }
 

@@ -1,4 +1,3 @@
-using System;
 using System.Collections;
 
 namespace CALBEREL.Atlas.VDir.Security
@@ -25,22 +24,9 @@ namespace CALBEREL.Atlas.VDir.Security
                 prefix = a_search.Prefix;
             }
 
-            ATGuidCollection.IATGuidEnumerator guidEnum = vdirGuids.GetEnumerator();
-            try
+            foreach (ATGuid vdirGuid in vdirGuids)
             {
-                while (guidEnum.MoveNext())
-                {
-                    ATGuid vdirGuid = guidEnum.Current;
-                    getEntries(a_config, a_userList, prefix, vdirGuid);
-                }
-            }
-            finally
-            {
-                IDisposable dispo = guidEnum as IDisposable;
-                if (dispo != null)
-                {
-                    dispo.Dispose();
-                }
+                getEntries(a_config, a_userList, prefix, vdirGuid);
             }
         }
 
@@ -53,29 +39,15 @@ namespace CALBEREL.Atlas.VDir.Security
             ATGuidCollection endpGuids = a_config.GetEndpointGuids(a_vdirguid);
             if (null == endpGuids) { return; }
 
-            ATGuidCollection.IATGuidEnumerator endpGuidEnum = endpGuids.GetEnumerator();
-            try
+            foreach (ATGuid endpGuid in endpGuids)
             {
-                while (endpGuidEnum.MoveNext())
+                epAdmin = a_config.GetEndpoint(a_vdirguid, endpGuid);
+                if ((epAdmin != null) && isNameValid(epAdmin.Name, a_namePrefix))
                 {
-                    ATGuid endpGuid = endpGuidEnum.Current;
-                    epAdmin = a_config.GetEndpoint(a_vdirguid, endpGuid);
-                    if ((epAdmin != null) && isNameValid(epAdmin.Name, a_namePrefix))
-                    {
-                        userInfo = new VDAccessEPPath(a_vdirguid.ToString(), endpGuid.ToString(), epAdmin.Name);
-                        a_userList.Add(userInfo);
-                    }
-                }//while endpoint
-            }
-            finally
-            {
-                IDisposable dispo = endpGuidEnum as IDisposable;
-                if (dispo != null)
-                {
-                    dispo.Dispose();
+                    userInfo = new VDAccessEPPath(a_vdirguid.ToString(), endpGuid.ToString(), epAdmin.Name);
+                    a_userList.Add(userInfo);
                 }
             }
-
         }
 
 
