@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using CALBEREL.Atlas.Query;
-using CALBEREL.Atlas.VDir.Adapter;
 using CALBEREL.Atlas.VDir.Endpoint;
 using CALBEREL.Atlas.VDir.Mapping;
 
